@@ -10,14 +10,16 @@ namespace UtilitiesPP
     /// <summary>
     /// Bridges the TabContainer.AddTab API across game versions, whose overloads differ in the
     /// optional parameters after (title, content). Reflection finds whichever the loaded game
-    /// exposes and synthesises an arg array with defaults, filling in switchTo and scroll
-    /// where those parameters exist.
+    /// exposes and synthesises an arg array with defaults, filling in switchTo, scroll,
+    /// locked and wideLocked where those parameters exist.
     /// </summary>
     public static class TabCompat
     {
         private static MethodInfo s_addTab;
         private static int s_switchToIndex = -1;
         private static int s_scrollIndex = -1;
+        private static int s_lockedIndex = -1;
+        private static int s_wideLockedIndex = -1;
 
         private static void Init()
         {
@@ -39,6 +41,8 @@ namespace UtilitiesPP
                     // -1, and the caller's value for it is dropped.
                     if (ps[i].Name == "switchTo") s_switchToIndex = i;
                     else if (ps[i].Name == "scroll") s_scrollIndex = i;
+                    else if (ps[i].Name == "locked") s_lockedIndex = i;
+                    else if (ps[i].Name == "wideLocked") s_wideLockedIndex = i;
                 }
                 return;
             }
@@ -48,7 +52,9 @@ namespace UtilitiesPP
                                   LocStrFormatted title,
                                   UiComponent content,
                                   bool switchTo = false,
-                                  bool scroll = true)
+                                  bool scroll = true,
+                                  bool locked = false,
+                                  bool wideLocked = false)
         {
             Init();
             var ps = s_addTab.GetParameters();
@@ -67,6 +73,8 @@ namespace UtilitiesPP
             // set and scroll is ignored.
             if (s_switchToIndex >= 0) args[s_switchToIndex] = switchTo;
             if (s_scrollIndex >= 0) args[s_scrollIndex] = scroll;
+            if (s_lockedIndex >= 0) args[s_lockedIndex] = locked;
+            if (s_wideLockedIndex >= 0) args[s_wideLockedIndex] = wideLocked;
             s_addTab.Invoke(container, args);
         }
     }

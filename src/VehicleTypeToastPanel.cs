@@ -7,6 +7,7 @@ using Mafi.Unity.UiToolkit.Component;
 using Mafi.Unity.UiToolkit.Library;
 using UnityEngine;
 using UnityEngine.UIElements;
+using Label = Mafi.Unity.UiToolkit.Library.Label;
 
 namespace UtilitiesPP;
 

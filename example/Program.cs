@@ -1,0 +1,34 @@
+using System;
+using System.Reflection;
+
+namespace Example
+{
+    /// <summary>
+    /// The host's part: loads the mod for a save, then runs one command a line from standard input.
+    /// Options: --save NAME, --with-keybinds, --with-boost.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            string save = "MySave";
+            for (int i = 0; i < args.Length; i++)
+            {
+                if (args[i] == "--save" && i + 1 < args.Length) save = args[++i];
+                // The other mods are found by type name in the loaded assemblies, so loading them is the switch.
+                else if (args[i] == "--with-keybinds") Assembly.Load("KeybindFramework");
+                else if (args[i] == "--with-boost") Assembly.Load("BoostPP");
+            }
+            var host = new Host(Console.Out);
+            host.Load(save);
+            Console.WriteLine("Type 'help' for the commands.");
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (line.Trim() == "quit") break;
+                host.Execute(line);
+            }
+            return 0;
+        }
+    }
+}

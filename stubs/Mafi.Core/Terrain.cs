@@ -1,0 +1,34 @@
+// Stand-in for the game's Mafi.Core assembly: a plain replacement so the mod runs outside the game.
+using System.Collections.Generic;
+
+namespace Mafi.Core.Terrain
+{
+    /// <summary>Ground height per tile; tiles never set are at height 0.</summary>
+    public class TerrainManager
+    {
+        private readonly Dictionary<Tile2i, float> m_heights = new Dictionary<Tile2i, float>();
+
+        public HeightTilesF GetHeight(Tile2i tile)
+        {
+            m_heights.TryGetValue(tile, out float height);
+            return new HeightTilesF(Fix32.FromFloat(height));
+        }
+
+        public void SetHeight(Tile2i tile, float height)
+        {
+            m_heights[tile] = height;
+        }
+    }
+
+    public class TreesManager
+    {
+        private readonly List<Tile2i> m_trees = new List<Tile2i>();
+
+        public IReadOnlyList<Tile2i> Trees => m_trees;
+
+        public void AddTree(Tile2i tile)
+        {
+            m_trees.Add(tile);
+        }
+    }
+}
