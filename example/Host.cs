@@ -35,7 +35,7 @@ namespace Example
     /// types becomes input, frames or simulation steps; `ui` and `world` print what a player would see.
     /// Screen points are pixels with y from the top.
     /// </summary>
-    public sealed class Host
+    public sealed class Host : IDisposable
     {
         private readonly TextWriter _out;
         public StandInGame Game { get; }
@@ -46,8 +46,12 @@ namespace Example
             _out = output;
             Mod = new UtilitiesPPMod();
             Game = new StandInGame(Mod);
-            Log.MessageLogged += line => _out.WriteLine("log: " + line);
+            Log.MessageLogged += OnLog;
         }
+
+        private void OnLog(string line) { _out.WriteLine("log: " + line); }
+
+        public void Dispose() { Log.MessageLogged -= OnLog; }
 
         public T Get<T>() { return Game.Resolver.Resolve<T>(); }
 
