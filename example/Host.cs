@@ -95,6 +95,7 @@ namespace Example
                     case "pause": Get<Simulation>().IsPaused = a[1] == "on"; _out.WriteLine("Simulation " + (a[1] == "on" ? "paused." : "running.")); break;
                     case "blueprint": PlaceBlueprint(a[1], int.Parse(a[2]), int.Parse(a[3])); break;
                     case "bind": Bind(a[1], string.Join(" ", a.Skip(2))); break;
+                    case "boost": Boost(a.Length > 1 ? int.Parse(a[1]) : 200); break;
                     case "version": SetVersion(a[1]); break;
                     case "save": Game.Save(); _out.WriteLine("Saved '" + Game.SaveName + "'."); break;
                     case "load": Load(a[1]); break;
@@ -110,7 +111,7 @@ namespace Example
         private const string Help =
             "ui | world | click TEXT | toggle TEXT | slider TEXT VALUE | field TEXT VALUE | press KEY[+KEY...]\n" +
             "drag X1 Y1 X2 Y2 | leftclick X Y | grip DX DY | gripreset | movewin DX DY | inspect ID\n" +
-            "frames N | sim N | pause on|off | blueprint NAME X Y | bind ID COMBO | version X.Y.Z | save | load NAME | quit";
+            "frames N | sim N | pause on|off | blueprint NAME X Y | bind ID COMBO | boost [PCT] | version X.Y.Z | save | load NAME | quit";
 
         private static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
@@ -399,8 +400,18 @@ namespace Example
                 _out.WriteLine("KeybindFramework is not loaded (start with --with-keybinds).");
                 return;
             }
-            api.GetMethod("SetCombo").Invoke(null, new object[] { "utilities-plus-plus", id, combo });
+            try { api.GetMethod("SetCombo").Invoke(null, new object[] { "utilities-plus-plus", id, combo }); }
+            catch (System.Reflection.TargetInvocationException e) { _out.WriteLine(e.InnerException.Message + "."); return; }
             _out.WriteLine("Bound " + id + " to " + combo + ".");
+        }
+
+        // BoostBridge has no caller in the mod: this prints what it gives a caller.
+        private void Boost(int pct)
+        {
+            _out.WriteLine("BoostPP " + (BoostBridge.IsAvailable ? "loaded" : "not loaded") + ": machine boost " + BoostBridge.MinMachineBoostPercent
+                + ".." + BoostBridge.MaxMachineBoostPercent + "%, energy scaling " + BoostBridge.EnergyScaling + ", worker scaling " + BoostBridge.WorkerScaling
+                + "; at " + pct + "% energy cost x" + BoostBridge.GetCostMultiplier(pct, BoostBridge.EnergyScaling).ToString(CultureInfo.InvariantCulture)
+                + ", workers x" + BoostBridge.GetCostMultiplier(pct, BoostBridge.WorkerScaling).ToString(CultureInfo.InvariantCulture) + ".");
         }
 
         private void SetVersion(string v)
