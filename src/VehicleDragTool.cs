@@ -191,10 +191,8 @@ public class VehicleDragTool {
                     OnStatusChanged?.Invoke(ModTranslation.GetFmt("Click destination for {0} vehicles", new object[] { _selectedVehicles.Count }));
                 }
             } else {
-                OnStatusChanged?.Invoke(ModTranslation.Get("No vehicles found in selection"));
-                // Deactivate clears the status, so the "No vehicles found" text lasts only as long
-                // as a listener keeps it.
                 Deactivate();
+                OnStatusChanged?.Invoke(ModTranslation.Get("No vehicles found in selection"));
             }
         }
     }
@@ -214,8 +212,8 @@ public class VehicleDragTool {
                     NavigateVehicleToPositionCmd cmd = new NavigateVehicleToPositionCmd(vehicle.Id, destTile.Value);
                     _inputScheduler.ScheduleInputCmd(cmd);
                 }
-                OnStatusChanged?.Invoke(ModTranslation.GetFmt("Moved {0} vehicles", new object[] { count }));
                 Deactivate();
+                OnStatusChanged?.Invoke(ModTranslation.GetFmt("Moved {0} vehicles", new object[] { count }));
             }
         }
     }
@@ -226,8 +224,8 @@ public class VehicleDragTool {
         foreach (Vehicle vehicle in _selectedVehicles) {
             _inputScheduler.ScheduleInputCmd(new RecoverVehicleCmd(vehicle.Id));
         }
-        OnStatusChanged?.Invoke(ModTranslation.GetFmt("Recovered {0} vehicles", new object[] { count }));
         Deactivate();
+        OnStatusChanged?.Invoke(ModTranslation.GetFmt("Recovered {0} vehicles", new object[] { count }));
     }
 
     private void HighlightSelected() {
