@@ -181,7 +181,7 @@ namespace Example
         public bool Click(string text)
         {
             var target = Screen_().FirstOrDefault(e => e.userData is ButtonText && e.Q<Label>()?.text == text)
-                ?? Screen_().FirstOrDefault(e => TextOf(e) == text);
+                ?? Screen_().FirstOrDefault(e => TextOf(e) == text) ?? Screen_().FirstOrDefault(e => Token(e) == text);
             if (target == null) { _out.WriteLine("Nothing visible reads '" + text + "'."); return false; }
             target.SendEvent(new ClickEvent());
             Game.Frame();
@@ -299,7 +299,7 @@ namespace Example
             _out.WriteLine("--------------");
         }
 
-        // A row prints on one line; a toggle as [x] or [ ], a slider with its value, a button in <>.
+        // A row prints on one line; a toggle as [x] or [ ], a slider with its value, a button in <>, a vehicle icon in {}.
         private void PrintElement(VisualElement e, int depth)
         {
             if (e.style.display.value == DisplayStyle.None) return;
@@ -322,6 +322,7 @@ namespace Example
             {
                 case Toggle t: return t.IsOn ? "[x]" : "[ ]";
                 case Slider s: return s.RootElement.Q<Label>()?.text + ": " + s.CurrentValue.ToString("0.##", CultureInfo.InvariantCulture);
+                case VehicleIcon v: return "{" + (v.Proto?.Strings.Name.TranslatedString ?? "no type") + "}";
             }
             if (e is TextField f) return "[" + f.value + "]";
             if (e.parent?.userData is ButtonText && e is Label bl) return "<" + bl.text + ">";
