@@ -79,7 +79,7 @@ namespace UnityEngine
             Input.ClearEdges();
         }
 
-        /// <summary>Destroys every GameObject and clears all engine state (for tests).</summary>
+        /// <summary>Destroys every GameObject and clears all engine state but the frame count, which never goes back (for tests).</summary>
         public static void Reset()
         {
             foreach (var go in s_gameObjects.ToArray()) {
@@ -91,7 +91,6 @@ namespace UnityEngine
             Input.ClearAll();
             GUI.DrawnThisFrame.Clear();
             GUI.color = Color.white;
-            Time.frameCount = 0;
             Time.unscaledTime = 0f;
             Time.deltaTime = 0f;
             s_time = 0.0;
