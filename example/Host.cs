@@ -96,7 +96,6 @@ namespace Example
                     case "blueprint": PlaceBlueprint(a[1], int.Parse(a[2]), int.Parse(a[3])); break;
                     case "bind": Bind(a[1], string.Join(" ", a.Skip(2))); break;
                     case "boost": Boost(a.Length > 1 ? int.Parse(a[1]) : 200); break;
-                    case "version": SetVersion(a[1]); break;
                     case "save": Game.Save(); _out.WriteLine("Saved '" + Game.SaveName + "'."); break;
                     case "load": Load(a[1]); break;
                     default: _out.WriteLine("Unknown command '" + a[0] + "'. Type 'help'."); break;
@@ -111,7 +110,7 @@ namespace Example
         private const string Help =
             "ui | world | click TEXT | toggle TEXT | slider TEXT VALUE | field TEXT VALUE | press KEY[+KEY...]\n" +
             "drag X1 Y1 X2 Y2 | leftclick X Y | grip DX DY | gripreset | movewin DX DY | inspect ID\n" +
-            "frames N | sim N | pause on|off | blueprint NAME X Y | bind ID COMBO | boost [PCT] | version X.Y.Z | save | load NAME | quit";
+            "frames N | sim N | pause on|off | blueprint NAME X Y | bind ID COMBO | boost [PCT] | save | load NAME | quit";
 
         private static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
@@ -413,13 +412,6 @@ namespace Example
                 + ".." + BoostBridge.MaxMachineBoostPercent + "%, energy scaling " + BoostBridge.EnergyScaling + ", worker scaling " + BoostBridge.WorkerScaling
                 + "; at " + pct + "% energy cost x" + BoostBridge.GetCostMultiplier(pct, BoostBridge.EnergyScaling).ToString(CultureInfo.InvariantCulture)
                 + ", workers x" + BoostBridge.GetCostMultiplier(pct, BoostBridge.WorkerScaling).ToString(CultureInfo.InvariantCulture) + ".");
-        }
-
-        private void SetVersion(string v)
-        {
-            int[] p = v.Split('.').Select(int.Parse).ToArray();
-            GameVersion.Version = new VersionSlim(p[0], p[1], p[2]);
-            _out.WriteLine("Game version set to " + v + " (takes effect at the next load).");
         }
     }
 }

@@ -5,7 +5,8 @@ namespace Example
 {
     /// <summary>
     /// The host's part: loads the mod for a save, then runs one command a line from standard input.
-    /// Options: --save NAME, --with-keybinds, --with-boost, --overlord-owner MODID (another mod claimed the Overlord keybind first).
+    /// Options: --save NAME, --with-keybinds, --with-boost, --overlord-owner MODID (another mod claimed the Overlord keybind first),
+    /// --game-version X.Y.Z (the game's version, read by the mod once per process).
     /// </summary>
     public static class Program
     {
@@ -18,6 +19,11 @@ namespace Example
                 // The other mods are found by type name in the loaded assemblies, so loading them is the switch.
                 else if (args[i] == "--with-keybinds") Assembly.Load("KeybindFramework");
                 else if (args[i] == "--with-boost") Assembly.Load("BoostPP");
+                else if (args[i] == "--game-version" && i + 1 < args.Length)
+                {
+                    int[] v = Array.ConvertAll(args[++i].Split('.'), int.Parse);
+                    Mafi.GameVersion.Version = new Mafi.VersionSlim(v[0], v[1], v[2]);
+                }
                 else if (args[i] == "--overlord-owner" && i + 1 < args.Length) CyleRio.Overlord.OverlordHub.ClaimKeybindOwner(args[++i]);
             }
             var host = new Host(Console.Out);

@@ -68,10 +68,10 @@ namespace UtilitiesPP
         }
 
         /// <summary>
-        /// Computed on each use. The file lives under the user's roaming application data
+        /// Computed once per process. The file lives under the user's roaming application data
         /// folder.
         /// </summary>
-        private static string UtilitiesProfileFile => System.IO.Path.Combine(
+        private static readonly string UtilitiesProfileFile = System.IO.Path.Combine(
             System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
             "Captain of Industry", "Bradelin++ Saved settings", "Profiles", "Utilities++", "default.txt");
 

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using Example;
 using Mafi;
@@ -18,11 +19,12 @@ namespace UtilitiesPP.Tests
     {
         protected readonly StringWriter Out = new StringWriter();
         protected readonly Host Host;
-        protected readonly string SettingsDir;
+        // One settings folder for the process, emptied before each test: the mod reads some paths once per process.
+        protected static readonly string SettingsDir = Path.Combine(Path.GetTempPath(), "upp-tests-" + Guid.NewGuid().ToString("N"));
 
         protected HostTest()
         {
-            SettingsDir = Path.Combine(Path.GetTempPath(), "upp-tests-" + Guid.NewGuid().ToString("N"));
+            if (Directory.Exists(SettingsDir)) Directory.Delete(SettingsDir, true);
             Directory.CreateDirectory(SettingsDir);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", SettingsDir);
             AppDomain.CurrentDomain.SetData("CyleRio_Overlord_ExtraSize", null);
@@ -39,10 +41,29 @@ namespace UtilitiesPP.Tests
             return Out.ToString();
         }
 
+        // Runs the example program as a child process, for what can't be undone in this one (another mod loaded,
+        // the game version read once per process).
+        protected string RunExample(string options, params string[] commands)
+        {
+            var psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "example.dll") + "\" " + options)
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            };
+            psi.Environment["XDG_CONFIG_HOME"] = SettingsDir;
+            using var p = Process.Start(psi);
+            p.StandardInput.Write(string.Join("\n", commands) + "\nquit\n");
+            p.StandardInput.Close();
+            string output = p.StandardOutput.ReadToEnd();
+            Assert.True(p.WaitForExit(60000));
+            Assert.Equal(0, p.ExitCode);
+            return output;
+        }
+
         public virtual void Dispose()
         {
             Host.Dispose();
-            try { Directory.Delete(SettingsDir, true); } catch (IOException) { }
         }
     }
 }

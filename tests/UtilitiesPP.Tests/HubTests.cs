@@ -31,10 +31,10 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void WindowsTabFollowsTheGameVersionOfEachLoad()
+        public void WindowsTabFollowsTheGameVersion()
         {
-            Assert.Contains("<Surplus Power> <Efficiency>", Run("version 0.8.6", "load X", "click Overlord", "ui"));
-            Assert.Contains("<Surplus Power> <Windows> <Efficiency>", Run("version 0.8.5", "load Y", "click Overlord", "ui"));
+            Assert.Contains("<Surplus Power> <Efficiency>", RunExample("--game-version 0.8.6", "click Overlord", "ui"));
+            Assert.Contains("<Surplus Power> <Windows> <Efficiency>", RunExample("--game-version 0.8.5", "click Overlord", "ui"));
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -10,25 +9,6 @@ namespace UtilitiesPP.Tests
     {
         private const string OverlayOn = "[x] Show machine efficiency overlay";
         private const string OverlayOff = "[ ] Show machine efficiency overlay";
-
-        // Loading another mod into this process can't be undone, so those runs are the example as a child process.
-        private string RunExample(string options, params string[] commands)
-        {
-            var psi = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "example.dll") + "\" " + options)
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                UseShellExecute = false,
-            };
-            psi.Environment["XDG_CONFIG_HOME"] = SettingsDir;
-            using var p = Process.Start(psi);
-            p.StandardInput.Write(string.Join("\n", commands) + "\nquit\n");
-            p.StandardInput.Close();
-            string output = p.StandardOutput.ReadToEnd();
-            Assert.True(p.WaitForExit(60000));
-            Assert.Equal(0, p.ExitCode);
-            return output;
-        }
 
         [Fact]
         public void Job17_WithoutKeybindFrameworkTheDefaultCtrlETogglesTheOverlay()
