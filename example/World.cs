@@ -59,7 +59,7 @@ namespace Example
             entities.Add(new Storage(storage2, new Tile2i(106, 20)));
             entities.Add(new Storage(storage3, new Tile2i(112, 20)));
             var marked = entities.Add(new Storage(storage1, new Tile2i(140, 20)));
-            resolver.Resolve<ConstructionManager>().StartDeconstruction(marked);
+            resolver.Resolve<ConstructionManager>().LoadDeconstruction(marked);
 
             // Belts and pipes at several heights; two loose stubs.
             var belt1 = new TransportProto("BeltT1", "Belt I", TransportKind.Belt);

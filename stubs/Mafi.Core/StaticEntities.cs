@@ -153,6 +153,12 @@ namespace Mafi.Core.Entities.Static
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void StartDeconstruction(StaticEntity entity)
         {
+            LoadDeconstruction(entity);
+        }
+
+        /// <summary>A save's pending deconstruction, resumed as the save loads: no new order is given.</summary>
+        public void LoadDeconstruction(StaticEntity entity)
+        {
             if (entity.IsDestroyed) return;
             entity.ConstructionState = ConstructionState.InDeconstruction;
             entity.ConstructionProgress = 0f;
