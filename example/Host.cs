@@ -94,6 +94,7 @@ namespace Example
                     case "sim": Sim(int.Parse(a[1])); break;
                     case "pause": Get<Simulation>().IsPaused = a[1] == "on"; _out.WriteLine("Simulation " + (a[1] == "on" ? "paused." : "running.")); break;
                     case "blueprint": PlaceBlueprint(a[1], int.Parse(a[2]), int.Parse(a[3])); break;
+                    case "demolish": Demolish(int.Parse(a[1])); break;
                     case "bind": Bind(a[1], string.Join(" ", a.Skip(2))); break;
                     case "version": SetVersion(a[1]); break;
                     case "save": Game.Save(); _out.WriteLine("Saved '" + Game.SaveName + "'."); break;
@@ -110,7 +111,7 @@ namespace Example
         private const string Help =
             "ui | world | click TEXT | toggle TEXT | slider TEXT VALUE | field TEXT VALUE | press KEY[+KEY...]\n" +
             "drag X1 Y1 X2 Y2 | leftclick X Y | grip DX DY | gripreset | movewin DX DY | inspect ID\n" +
-            "frames N | sim N | pause on|off | blueprint NAME X Y | bind ID COMBO | version X.Y.Z | save | load NAME | quit";
+            "frames N | sim N | pause on|off | blueprint NAME X Y | demolish ID | bind ID COMBO | version X.Y.Z | save | load NAME | quit";
 
         private static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
@@ -383,11 +384,21 @@ namespace Example
             var bp = Get<BlueprintsLibrary>().Blueprints.FirstOrDefault(b => b.Name == name);
             if (bp == null) { _out.WriteLine("No blueprint '" + name + "'."); return; }
             var placer = Get<StaticEntityMassPlacer>();
-            placer.SetEntitiesToClone(bp.Items);
+            // Each placing hands the placer fresh copies, as the game reads them from the blueprint's data.
+            placer.SetEntitiesToClone(bp.Items.Select(c => new EntityConfigData { Prototype = c.Prototype, Position = c.Position,
+                Height = c.Height, IsElectricitySurplusConsumer = c.IsElectricitySurplusConsumer }).ToList());
             var placed = placer.PlaceAt(new Tile2i(x, y));
             Game.Frame();
             _out.WriteLine("Placed blueprint '" + name + "': " + string.Join(", ", placed.Select(p => "#" + p.Id.Value
                 + (p.IsElectricitySurplusConsumer ? " surplus-only" : " normal") + (p.IsDestroyed ? "" : " " + p.ConstructionState))) + ".");
+        }
+
+        public void Demolish(int id)
+        {
+            if (!Get<EntitiesManager>().TryGetEntity(new EntityId(id), out StaticEntity e)) { _out.WriteLine("No building #" + id + "."); return; }
+            Get<ConstructionManager>().StartDeconstruction(e);
+            Game.Frame();
+            _out.WriteLine("Ordered #" + id + " demolished: " + (e.IsDestroyed ? "gone." : "marked for deconstruction."));
         }
 
         private void Bind(string id, string combo)
