@@ -8,13 +8,14 @@ using Mafi.Unity.UiToolkit.Library;
 
 namespace Mafi.Unity.Ui.Library.Inspectors
 {
-    /// <summary>A window that shows one entity of type T.</summary>
+    /// <summary>A window that shows one entity of type T; its title bar drags it.</summary>
     public abstract class BaseInspector<T> : Window where T : StaticEntity
     {
         public T Entity { get; private set; }
 
         protected BaseInspector(LocStrFormatted title) : base(title)
         {
+            MakeMovable();
         }
 
         public void SetEntity(T entity)

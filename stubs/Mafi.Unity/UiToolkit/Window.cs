@@ -91,7 +91,7 @@ namespace Mafi.Unity.UiToolkit.Library
         }
 
         /// <summary>Lets a pointer drag on the title bar move the window.</summary>
-        private void MakeMovable()
+        protected void MakeMovable()
         {
             if (m_movable)
             {
