@@ -113,17 +113,16 @@ namespace UtilitiesPP {
         private static bool s_isEnabled = true;
 
         /// <summary>
-        /// Evaluated once during type initialization, before Initialize has loaded any settings.
+        /// Evaluated again by each Initialize, before it loads any settings.
         /// </summary>
-        private static readonly bool s_gameHandlesPositionsNatively = ComputeGameHandlesPositionsNatively();
+        private static bool s_gameHandlesPositionsNatively = ComputeGameHandlesPositionsNatively();
 
         /// <summary>
         /// Captain of Industry 0.8.6+ natively persists window positions.
         /// To avoid two persistence systems fighting each other, our own
         /// persistence is disabled on 0.8.6+.
         ///
-        /// Cached at static-init: the game version is fixed for the lifetime of
-        /// the process.
+        /// Cached per loaded save: the host sets the game version before a load.
         /// </summary>
         public static bool GameHandlesPositionsNatively { get { return s_gameHandlesPositionsNatively; } }
 
@@ -183,6 +182,7 @@ namespace UtilitiesPP {
             // Replaced on every call, but the cached m_existingInstances FieldInfo is not reset,
             // so it must fit the new manager's type too.
             s_inspectorsManager = inspectorsManager;
+            s_gameHandlesPositionsNatively = ComputeGameHandlesPositionsNatively();
 
             // Resolve settings paths upfront so the enable/disable flag and the
             // per-save positions can be loaded.
