@@ -81,6 +81,7 @@ namespace Example
                     case "world": PrintWorld(); break;
                     case "click": Click(rest); break;
                     case "toggle": ToggleRow(rest); break;
+                    case "swatch": ClickSwatch(rest); break;
                     case "slider": SetSlider(rest.Substring(0, rest.LastIndexOf(' ')), F(a[a.Length - 1])); break;
                     case "field": TypeField(rest.Substring(0, rest.LastIndexOf(' ')), a[a.Length - 1]); break;
                     case "press": Press(rest); break;
@@ -108,7 +109,7 @@ namespace Example
         }
 
         private const string Help =
-            "ui | world | click TEXT | toggle TEXT | slider TEXT VALUE | field TEXT VALUE | press KEY[+KEY...]\n" +
+            "ui | world | click TEXT|#RRGGBB|ICON | toggle TEXT | swatch TEXT | slider TEXT VALUE | field TEXT VALUE | press KEY[+KEY...]\n" +
             "drag X1 Y1 X2 Y2 | leftclick X Y | grip DX DY | gripreset | movewin DX DY | inspect ID\n" +
             "frames N | sim N | pause on|off | blueprint NAME X Y | bind ID COMBO | version X.Y.Z | save | load NAME | quit";
 
@@ -181,7 +182,9 @@ namespace Example
         public bool Click(string text)
         {
             var target = Screen_().FirstOrDefault(e => e.userData is ButtonText && e.Q<Label>()?.text == text)
-                ?? Screen_().FirstOrDefault(e => TextOf(e) == text);
+                ?? Screen_().FirstOrDefault(e => TextOf(e) == text)
+                ?? Screen_().FirstOrDefault(e => e.userData is ButtonIcon b && Path.GetFileNameWithoutExtension(b.IconAssetPath) == text)
+                ?? Screen_().LastOrDefault(e => ColourBox(e) == text); // the latest shown, e.g. in a popup
             if (target == null) { _out.WriteLine("Nothing visible reads '" + text + "'."); return false; }
             target.SendEvent(new ClickEvent());
             Game.Frame();
@@ -193,6 +196,23 @@ namespace Example
         {
             var label = Screen_().FirstOrDefault(e => TextOf(e) == text);
             return label?.parent;
+        }
+
+        // A colour box: an opaque coloured element with no text or content, e.g. a swatch.
+        private static string ColourBox(VisualElement e)
+        {
+            Color c = e.style.backgroundColor.value;
+            return e.childCount > 0 || e is TextElement || c.a < 1f ? null
+                : "#" + Mathf.RoundToInt(c.r * 255).ToString("X2") + Mathf.RoundToInt(c.g * 255).ToString("X2") + Mathf.RoundToInt(c.b * 255).ToString("X2");
+        }
+
+        public void ClickSwatch(string text)
+        {
+            var box = RowOf(text)?.Children().FirstOrDefault(c => ColourBox(c) != null);
+            if (box == null) { _out.WriteLine("No swatch beside '" + text + "'."); return; }
+            box.SendEvent(new ClickEvent());
+            Game.Frame();
+            _out.WriteLine("Clicked the swatch of '" + text + "'.");
         }
 
         public void ToggleRow(string text)
@@ -269,10 +289,12 @@ namespace Example
         public void Inspect(int id)
         {
             if (!Get<EntitiesManager>().TryGetEntity(new EntityId(id), out StaticEntity e)) { _out.WriteLine("No building #" + id + "."); return; }
-            Get<InspectorsManager>().OpenInspector(e);
+            Window w = Get<InspectorsManager>().OpenInspector(e);
             Game.Frame();
-            _out.WriteLine("Opened the window of #" + id + ".");
+            _out.WriteLine("Opened the window of #" + id + ". It is at " + At(w) + ".");
         }
+
+        private static string At(Window w) { return "(" + w.RootElement.worldBound.x + ", " + w.RootElement.worldBound.y + ")"; }
 
         public void MoveWindow(float dx, float dy)
         {
@@ -284,7 +306,7 @@ namespace Example
             title.SendEvent(new PointerMoveEvent { pointerId = 2, position = start + new Vector3(dx, dy, 0) });
             title.SendEvent(new PointerUpEvent { pointerId = 2, position = start + new Vector3(dx, dy, 0) });
             Game.Frame();
-            _out.WriteLine("Moved the window by (" + dx + ", " + dy + ").");
+            _out.WriteLine("Moved the window by (" + dx + ", " + dy + "). It is at " + At(w) + ".");
         }
 
         public void PrintUi()
@@ -324,6 +346,8 @@ namespace Example
                 case Slider s: return s.RootElement.Q<Label>()?.text + ": " + s.CurrentValue.ToString("0.##", CultureInfo.InvariantCulture);
             }
             if (e is TextField f) return "[" + f.value + "]";
+            if (e.userData is ButtonIcon bi) return "<" + Path.GetFileNameWithoutExtension(bi.IconAssetPath) + ">";
+            if (ColourBox(e) != null) return ColourBox(e);
             if (e.parent?.userData is ButtonText && e is Label bl) return "<" + bl.text + ">";
             string text = TextOf(e);
             return string.IsNullOrEmpty(text) || e.parent?.userData is Slider ? null : text;
@@ -356,9 +380,15 @@ namespace Example
                     string label = "";
                     if (mbs.RenderedEntities.TryGetValue(s, out EntityMb m))
                     {
-                        var tm = m.GetComponentsInChildren<TextMesh>().FirstOrDefault();
+                        // The label is its own object that follows its building.
+                        var tm = UnityEngine.Object.FindObjectsByType<EfficiencyBillboard>(FindObjectsSortMode.None).FirstOrDefault(b => b.Target == m.gameObject)?.GetComponent<TextMesh>();
                         if (tm != null && tm.gameObject.activeSelf)
-                            label = " label '" + tm.text + "' rgb(" + Mathf.RoundToInt(tm.color.r * 255) + "," + Mathf.RoundToInt(tm.color.g * 255) + "," + Mathf.RoundToInt(tm.color.b * 255) + ")";
+                        {
+                            var bg = tm.transform.Find("UPP_EfficiencyBg");
+                            label = " label '" + tm.text + "' rgb(" + Mathf.RoundToInt(tm.color.r * 255) + "," + Mathf.RoundToInt(tm.color.g * 255) + "," + Mathf.RoundToInt(tm.color.b * 255) + ")"
+                                + " size " + tm.characterSize.ToString("0.###", CultureInfo.InvariantCulture) + (bg == null ? "" : " board " + bg.localScale.x.ToString("0.##", CultureInfo.InvariantCulture)
+                                + " alpha " + bg.GetComponent<MeshRenderer>().sharedMaterial.color.a.ToString("0.##", CultureInfo.InvariantCulture));
+                        }
                     }
                     string machine = s is Mafi.Core.Factory.Machines.Machine mc ? " " + mc.CurrentState : "";
                     _out.WriteLine("#" + s.Id.Value + " " + s.GetType().Name + " " + s.Prototype.Id.Value + " tile " + s.CenterTile + " level " + s.Height
