@@ -10,7 +10,7 @@ namespace UtilitiesPP {
     /// on, the construction manager completes every construction and deconstruction in the frame it
     /// starts, so it works even while the game is paused.
     ///
-    /// Persisted at %APPDATA%\Captain of Industry\Bradelin++ Saved settings\Utilities++ Saved settings\&lt;SaveName&gt;\blueprint_builders.txt.
+    /// Persisted as blueprint_builders.txt in the save's settings folder (CategoryFilterState.PerSaveDir).
     /// </summary>
     public static class BlueprintBuildersState {
         /// <summary>Full name of the Cheat++ type whose static bool InstantBuild is switched off.</summary>
@@ -36,16 +36,11 @@ namespace UtilitiesPP {
             }
         }
 
-        /// <summary>Resets the mode and loads the saved value for this save.</summary>
+        /// <summary>Resets the mode and loads the saved value for this save. Runs after CategoryFilterState.Initialize.</summary>
         public static void Initialize(string gameName) {
             s_blueprintMode = false;
             s_designerToolkitLoaded = null;
-            s_perSaveDir = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                "Captain of Industry",
-                "Bradelin++ Saved settings",
-                "Utilities++ Saved settings",
-                SanitizeFolderName(gameName));
+            s_perSaveDir = CategoryFilterState.PerSaveDir;
             LoadFromDisk();
             if (s_blueprintMode) {
                 DisableCheatInstantBuild();
@@ -121,15 +116,6 @@ namespace UtilitiesPP {
             } catch {
                 // Best-effort: the other mod keeps its setting.
             }
-        }
-
-        private static string SanitizeFolderName(string name) {
-            if (string.IsNullOrEmpty(name)) return "default";
-            char[] bad = Path.GetInvalidFileNameChars();
-            for (int i = 0; i < bad.Length; i++) {
-                name = name.Replace(bad[i], '_');
-            }
-            return name.Trim();
         }
 
         private static string FilePath {
