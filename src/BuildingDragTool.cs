@@ -1,90 +1,34 @@
-using System;
 using System.Collections.Generic;
 using Mafi.Core.Entities;
 using Mafi.Core.Entities.Static;
 using Mafi.Unity.UiStatic.Cursors;
-using UnityEngine;
 
 namespace UtilitiesPP;
 
 /// <summary>
 /// Drag-box tool that upgrades or downgrades every building, belt or pipe inside the box by one
-/// tier, free and at once. Stays active across drags until Deactivate.
+/// tier, free and at once.
 /// </summary>
-public class BuildingDragTool {
-    private readonly EntitiesManager _entitiesManager;
+public class BuildingDragTool : BoxDragTool {
     private readonly UpgradesManager _upgradesManager;
-    private readonly DragRectRenderer _rectRenderer;
-    private readonly Cursoor _cursor;
     private BuildingDragMode _mode;
-    private ToolPhase _phase = ToolPhase.Inactive;
-    private Vector2 _dragStartScreen;
-    private bool _dragStarted;
-
-    /// <summary>Called when the tool is deactivated.</summary>
-    public Action? OnExit;
-    /// <summary>Called with the result of each drag.</summary>
-    public Action<string>? OnStatusChanged;
-
-    public ToolPhase Phase => _phase;
-    public bool IsActive => _phase != ToolPhase.Inactive;
 
     public BuildingDragTool(
         EntitiesManager entitiesManager,
         UpgradesManager upgradesManager,
         DragRectRenderer rectRenderer,
-        Cursoor cursor) {
-        _entitiesManager = entitiesManager;
+        Cursoor cursor) : base(entitiesManager, rectRenderer, cursor) {
         _upgradesManager = upgradesManager;
-        _rectRenderer = rectRenderer;
-        _cursor = cursor;
     }
 
     public void Activate(BuildingDragMode mode) {
         _mode = mode;
-        _dragStarted = false;
-        _phase = ToolPhase.DragSelecting;
-        _cursor.Show();
+        StartDragSelecting();
     }
 
-    /// <summary>Hides the box and cursor and calls OnExit; does nothing when already inactive.</summary>
-    public void Deactivate() {
-        if (_phase == ToolPhase.Inactive) return;
-        _phase = ToolPhase.Inactive;
-        _dragStarted = false;
-        _rectRenderer.Hide();
-        _cursor.Hide();
-        OnExit?.Invoke();
-    }
-
-    /// <summary>Called every frame by the ticker.</summary>
-    public void UpdateInput() {
-        if (_phase != ToolPhase.DragSelecting) return;
-
-        Vector2 mouse = new Vector2(UnityEngine.Input.mousePosition.x, Screen.height - UnityEngine.Input.mousePosition.y);
-        if (UnityEngine.Input.GetMouseButtonDown(0)) {
-            _dragStartScreen = mouse;
-            _dragStarted = true;
-            _rectRenderer.Show();
-        }
-
-        if (_dragStarted && UnityEngine.Input.GetMouseButton(0)) {
-            _rectRenderer.SetRect(_dragStartScreen, mouse);
-        }
-
-        if (_dragStarted && UnityEngine.Input.GetMouseButtonUp(0)) {
-            _rectRenderer.Hide();
-            _dragStarted = false;
-            int count = ApplyToBox(_dragStartScreen, mouse);
-            OnStatusChanged?.Invoke(_mode == BuildingDragMode.Upgrade
-                ? ModTranslation.GetFmt("Upgraded {0} buildings", new object[] { count })
-                : ModTranslation.GetFmt("Downgraded {0} buildings", new object[] { count }));
-        }
-    }
-
-    private int ApplyToBox(Vector2 screenStart, Vector2 screenEnd) {
+    protected override string ActOn(List<StaticEntity> inside) {
         int count = 0;
-        foreach (StaticEntity entity in ScreenBoxSelection.StaticEntitiesInBox(_entitiesManager, screenStart, screenEnd)) {
+        foreach (StaticEntity entity in inside) {
             StaticEntityProto proto = entity.Prototype;
             if (proto == null) continue;
             StaticEntityProto? target;
@@ -100,37 +44,8 @@ public class BuildingDragTool {
                 count++;
             }
         }
-        return count;
-    }
-}
-
-/// <summary>Finds the live static entities whose projected screen point lies in a drag box.</summary>
-internal static class ScreenBoxSelection {
-    /// <summary>
-    /// Corners are screen points with y from the top, in any order. Each entity is projected from
-    /// world (2 * tile.X, 2 * height, 2 * tile.Y). Returns a snapshot, so callers may remove entities.
-    /// </summary>
-    public static List<StaticEntity> StaticEntitiesInBox(EntitiesManager entitiesManager, Vector2 screenStart, Vector2 screenEnd) {
-        List<StaticEntity> result = new List<StaticEntity>();
-        float minX = Mathf.Min(screenStart.x, screenEnd.x);
-        float maxX = Mathf.Max(screenStart.x, screenEnd.x);
-        float minY = Mathf.Min(screenStart.y, screenEnd.y);
-        float maxY = Mathf.Max(screenStart.y, screenEnd.y);
-
-        Camera cam = Camera.main;
-        if (cam == null) return result;
-
-        foreach (StaticEntity entity in entitiesManager.GetAllEntitiesOfType<StaticEntity>()) {
-            if (entity.IsDestroyed) continue;
-            Vector3 worldPos = new Vector3(entity.CenterTile.X * 2f, entity.Height * 2f, entity.CenterTile.Y * 2f);
-            Vector3 screenPos = cam.WorldToScreenPoint(worldPos);
-            // Behind the camera.
-            if (screenPos.z < 0) continue;
-            float screenY = Screen.height - screenPos.y;
-            if (screenPos.x >= minX && screenPos.x <= maxX && screenY >= minY && screenY <= maxY) {
-                result.Add(entity);
-            }
-        }
-        return result;
+        return _mode == BuildingDragMode.Upgrade
+            ? ModTranslation.GetFmt("Upgraded {0} buildings", new object[] { count })
+            : ModTranslation.GetFmt("Downgraded {0} buildings", new object[] { count });
     }
 }
