@@ -176,16 +176,16 @@ namespace Example
                 foreach (var d in Visible(c)) yield return d;
         }
 
-        private static IEnumerable<VisualElement> Screen_() { return Visible(Panel.Screen.visualTree); }
+        private static IEnumerable<VisualElement> VisibleOnScreen() { return Visible(Panel.Screen.visualTree); }
 
         private static string TextOf(VisualElement e) { return (e as TextElement)?.text; }
 
         public bool Click(string text)
         {
-            var target = Screen_().FirstOrDefault(e => e.userData is ButtonText && e.Q<Label>()?.text == text)
-                ?? Screen_().FirstOrDefault(e => TextOf(e) == text) ?? Screen_().FirstOrDefault(e => Token(e) == text)
-                ?? Screen_().FirstOrDefault(e => e.userData is ButtonIcon b && Path.GetFileNameWithoutExtension(b.IconAssetPath) == text)
-                ?? Screen_().LastOrDefault(e => ColourBox(e) == text); // the latest shown, e.g. in a popup
+            var target = VisibleOnScreen().FirstOrDefault(e => e.userData is ButtonText && e.Q<Label>()?.text == text)
+                ?? VisibleOnScreen().FirstOrDefault(e => TextOf(e) == text) ?? VisibleOnScreen().FirstOrDefault(e => Token(e) == text)
+                ?? VisibleOnScreen().FirstOrDefault(e => e.userData is ButtonIcon b && Path.GetFileNameWithoutExtension(b.IconAssetPath) == text)
+                ?? VisibleOnScreen().LastOrDefault(e => ColourBox(e) == text); // the latest shown, e.g. in a popup
             if (target == null) { _out.WriteLine("Nothing visible reads '" + text + "'."); return false; }
             target.SendEvent(new ClickEvent());
             Game.Frame();
@@ -195,7 +195,7 @@ namespace Example
 
         private VisualElement RowOf(string text)
         {
-            var label = Screen_().FirstOrDefault(e => TextOf(e) == text);
+            var label = VisibleOnScreen().FirstOrDefault(e => TextOf(e) == text);
             return label?.parent;
         }
 
@@ -227,7 +227,7 @@ namespace Example
 
         private Slider FindSlider(string text)
         {
-            return Screen_().Select(e => e.userData as Slider).FirstOrDefault(s => s != null && s.RootElement.Q<Label>()?.text == text);
+            return VisibleOnScreen().Select(e => e.userData as Slider).FirstOrDefault(s => s != null && s.RootElement.Q<Label>()?.text == text);
         }
 
         public void SetSlider(string text, float value)
@@ -250,14 +250,14 @@ namespace Example
             _out.WriteLine("Typed '" + value + "' beside '" + text + "': now " + field.value + ".");
         }
 
-        private static VisualElement Grip()
+        private static VisualElement FindGrip()
         {
-            return Screen_().FirstOrDefault(e => e.tooltip != null && e.tooltip.StartsWith("Drag to make this window bigger"));
+            return VisibleOnScreen().FirstOrDefault(e => e.tooltip != null && e.tooltip.StartsWith("Drag to make this window bigger"));
         }
 
         public void Grip(float dx, float dy)
         {
-            var grip = Grip();
+            var grip = FindGrip();
             if (grip == null) { _out.WriteLine("The hub has no resize grip showing."); return; }
             var start = new Vector3(grip.worldBound.x + 10, grip.worldBound.y + 10, 0);
             int pans = Get<OrbitalCameraModel>().EdgePanCount;
@@ -275,7 +275,7 @@ namespace Example
 
         public void GripReset()
         {
-            var grip = Grip();
+            var grip = FindGrip();
             if (grip == null) { _out.WriteLine("The hub has no resize grip showing."); return; }
             grip.SendEvent(new PointerDownEvent { button = 0, clickCount = 2, pointerId = 1 });
             Game.Frame();
@@ -284,7 +284,7 @@ namespace Example
 
         private IEnumerable<Window> OpenWindows()
         {
-            return Screen_().Select(e => e.userData as Window).Where(w => w != null && w.IsOpen);
+            return VisibleOnScreen().Select(e => e.userData as Window).Where(w => w != null && w.IsOpen);
         }
 
         public void Inspect(int id)
@@ -368,29 +368,29 @@ namespace Example
             var layout = Get<InstancedChunkBasedLayoutEntitiesRenderer>();
             var mbs = Get<MbBasedEntitiesRenderer>();
             var highlighter = Get<EntityHighlighter>();
+            // Each label is its own object that follows its building.
+            var labels = new Dictionary<GameObject, TextMesh>();
+            foreach (var b in UnityEngine.Object.FindObjectsByType<EfficiencyBillboard>(FindObjectsSortMode.None))
+                if (b.Target != null) labels[b.Target] = b.GetComponent<TextMesh>();
             _out.WriteLine("--- world ---" + (Get<Simulation>().IsPaused ? " (paused)" : ""));
             foreach (Entity e in Get<EntitiesManager>().AllEntities)
             {
                 if (e is StaticEntity s)
                 {
+                    bool hasMb = mbs.RenderedEntities.TryGetValue(s, out EntityMb mb);
                     string drawn;
                     if (s is ILayoutEntity) drawn = layout.IsDrawn(s) ? "drawn" : "hidden";
-                    else drawn = mbs.RenderedEntities.TryGetValue(s, out EntityMb mb) && mb.GetComponentsInChildren<MeshRenderer>().All(r => r.enabled) ? "drawn" : "hidden";
+                    else drawn = hasMb && mb.GetComponentsInChildren<MeshRenderer>().All(r => r.enabled) ? "drawn" : "hidden";
                     string state = s.ConstructionState == ConstructionState.Constructed ? ""
                         : s.ConstructionState == ConstructionState.InConstruction ? " constructing " + Mathf.RoundToInt(s.ConstructionProgress * 100) + "%"
                         : " marked for deconstruction";
                     string label = "";
-                    if (mbs.RenderedEntities.TryGetValue(s, out EntityMb m))
+                    if (hasMb && labels.TryGetValue(mb.gameObject, out TextMesh tm) && tm != null && tm.gameObject.activeSelf)
                     {
-                        // The label is its own object that follows its building.
-                        var tm = UnityEngine.Object.FindObjectsByType<EfficiencyBillboard>(FindObjectsSortMode.None).FirstOrDefault(b => b.Target == m.gameObject)?.GetComponent<TextMesh>();
-                        if (tm != null && tm.gameObject.activeSelf)
-                        {
-                            var bg = tm.transform.Find("UPP_EfficiencyBg");
-                            label = " label '" + tm.text + "' rgb(" + Mathf.RoundToInt(tm.color.r * 255) + "," + Mathf.RoundToInt(tm.color.g * 255) + "," + Mathf.RoundToInt(tm.color.b * 255) + ")"
-                                + " size " + tm.characterSize.ToString("0.###", CultureInfo.InvariantCulture) + (bg == null ? "" : " board " + bg.localScale.x.ToString("0.##", CultureInfo.InvariantCulture)
-                                + " alpha " + bg.GetComponent<MeshRenderer>().sharedMaterial.color.a.ToString("0.##", CultureInfo.InvariantCulture));
-                        }
+                        var bg = tm.transform.Find("UPP_EfficiencyBg");
+                        label = " label '" + tm.text + "' rgb(" + Mathf.RoundToInt(tm.color.r * 255) + "," + Mathf.RoundToInt(tm.color.g * 255) + "," + Mathf.RoundToInt(tm.color.b * 255) + ")"
+                            + " size " + tm.characterSize.ToString("0.###", CultureInfo.InvariantCulture) + (bg == null ? "" : " board " + bg.localScale.x.ToString("0.##", CultureInfo.InvariantCulture)
+                            + " alpha " + bg.GetComponent<MeshRenderer>().sharedMaterial.color.a.ToString("0.##", CultureInfo.InvariantCulture));
                     }
                     string machine = s is Mafi.Core.Factory.Machines.Machine mc ? " " + mc.CurrentState : "";
                     _out.WriteLine("#" + s.Id.Value + " " + s.GetType().Name + " " + s.Prototype.Id.Value + " tile " + s.CenterTile + " level " + s.Height
@@ -398,7 +398,6 @@ namespace Example
                         + (s.IsElectricitySurplusConsumer ? " surplus-only" : "") + label);
                 }
             }
-            var terrain = Get<TerrainManager>();
             foreach (Vehicle v in Get<VehiclesManager>().AllVehicles)
             {
                 _out.WriteLine("vehicle #" + v.Id.Value + " " + v.Prototype.Id.Value + " tile " + v.GroundPositionTile2i

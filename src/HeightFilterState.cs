@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace UtilitiesPP {
     /// <summary>
@@ -13,7 +14,7 @@ namespace UtilitiesPP {
         public const int MinLevel = -19;
         public const int MaxLevel = 21;
 
-        private static readonly bool[] s_visible = CreateAllVisible();
+        private static readonly bool[] s_visible = Enumerable.Repeat(true, MaxLevel - MinLevel + 1).ToArray();
 
         /// <summary>Fired whenever any level flag changes. HeightFilterPatch listens.</summary>
         public static event Action OnChanged;
@@ -26,12 +27,6 @@ namespace UtilitiesPP {
                 }
                 return false;
             }
-        }
-
-        private static bool[] CreateAllVisible() {
-            bool[] visible = new bool[MaxLevel - MinLevel + 1];
-            for (int i = 0; i < visible.Length; i++) visible[i] = true;
-            return visible;
         }
 
         /// <summary>Resets every level to visible for the newly opened save.</summary>

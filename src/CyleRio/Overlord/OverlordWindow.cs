@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Mafi.Localization;
 using Mafi.Unity.UiToolkit.Component;
 using Mafi.Unity.UiToolkit.Library;
@@ -113,7 +114,7 @@ namespace CyleRio.Overlord {
             m_tabButtons.Clear();
             var tabs = OverlordHub.Tabs;
             foreach (var stale in new List<OverlordHub.Tab>(m_contents.Keys)) {
-                if (!Contains(tabs, stale)) {
+                if (!tabs.Contains(stale)) {
                     m_content.Remove(m_contents[stale]);
                     m_contents.Remove(stale);
                 }
@@ -128,15 +129,6 @@ namespace CyleRio.Overlord {
                 m_tabButtons.Add(button);
                 m_tabRow.Add(button);
             }
-        }
-
-        private static bool Contains(IReadOnlyList<OverlordHub.Tab> tabs, OverlordHub.Tab tab) {
-            foreach (var t in tabs) {
-                if (t == tab) {
-                    return true;
-                }
-            }
-            return false;
         }
 
         private void RunProfile(bool save) {
