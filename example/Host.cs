@@ -160,7 +160,7 @@ namespace Example
         {
             for (int i = 0; i < n; i++)
             {
-                Get<Simulation>().Step();
+                Game.SimStep();
                 Game.Frame();
             }
             _out.WriteLine("Ran " + n + " simulation steps" + (Get<Simulation>().IsPaused ? " (paused)." : "."));
