@@ -10,7 +10,7 @@ namespace UtilitiesPP {
     /// on, the construction manager completes every construction and deconstruction in the frame it
     /// starts, so it works even while the game is paused.
     ///
-    /// Persisted as blueprint_builders.txt in the save's settings folder (CategoryFilterState.PerSaveDir).
+    /// Persisted as blueprint_builders.txt in the save's settings folder.
     /// </summary>
     public static class BlueprintBuildersState {
         /// <summary>Full name of the Cheat++ type whose static bool InstantBuild is switched off.</summary>
@@ -36,15 +36,26 @@ namespace UtilitiesPP {
             }
         }
 
-        /// <summary>Resets the mode and loads the saved value for this save. Runs after CategoryFilterState.Initialize.</summary>
+        /// <summary>Resets the mode and loads the saved value for this save.</summary>
         public static void Initialize(string gameName) {
             s_blueprintMode = false;
             s_designerToolkitLoaded = null;
-            s_perSaveDir = CategoryFilterState.PerSaveDir;
+            s_perSaveDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                "Captain of Industry", "Bradelin++ Saved settings", "Utilities++ Saved settings",
+                SanitizeFolderName(gameName));
             LoadFromDisk();
             if (s_blueprintMode) {
                 DisableCheatInstantBuild();
             }
+        }
+
+        private static string SanitizeFolderName(string name) {
+            // A null or empty save name maps to the "default" folder.
+            if (string.IsNullOrEmpty(name)) return "default";
+            foreach (char c in Path.GetInvalidFileNameChars()) {
+                name = name.Replace(c, '_');
+            }
+            return name.Trim();
         }
 
         /// <summary>Setting the current value returns at once: no file write.</summary>

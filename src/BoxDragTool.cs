@@ -25,7 +25,6 @@ public abstract class BoxDragTool {
     /// <summary>Called with the result of each drag.</summary>
     public Action<string>? OnStatusChanged;
 
-    public ToolPhase Phase => _phase;
     public bool IsActive => _phase != ToolPhase.Inactive;
 
     protected BoxDragTool(EntitiesManager entitiesManager, DragRectRenderer rectRenderer, Cursoor cursor) {

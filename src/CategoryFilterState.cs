@@ -33,8 +33,6 @@ namespace UtilitiesPP {
         public static bool HideLifts { get { return s_hideLifts; } }
         public static bool HideSorters { get { return s_hideSorters; } }
         public static bool HideBalancers { get { return s_hideBalancers; } }
-        /// <summary>This save's settings folder, shared by the other per-save states.</summary>
-        internal static string PerSaveDir { get { return s_perSaveDir; } }
         public static bool AnyHidden { get { return s_hideBuildings || s_hideTrees || s_hideOffices || s_hideLifts || s_hideSorters || s_hideBalancers; } }
 
         /// <summary>

@@ -1,20 +1,17 @@
-using System;
 using UnityEngine;
 
 namespace UtilitiesPP
 {
     /// <summary>
-    /// Draws the drag-selection rectangle shared by the drag tools. Coordinates are screen space
-    /// with y measured from the top.
+    /// Draws the drag-selection rectangle shared by the drag tools as a translucent box. Coordinates
+    /// are screen space with y measured from the top.
     /// </summary>
     public class DragRectRenderer : MonoBehaviour
     {
+        private static readonly Color BoxColor = new Color(0.3f, 0.6f, 1f, 0.25f);
+
         private bool _shown;
         private Rect _rect;
-        private Texture2D _texture;
-
-        public bool IsShown { get { return _shown; } }
-        public Rect Rect { get { return _rect; } }
 
         public void Show()
         {
@@ -39,9 +36,10 @@ namespace UtilitiesPP
         private void OnGUI()
         {
             if (!_shown) return;
-            if (_texture == null)
-                _texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-            GUI.DrawTexture(_rect, _texture);
+            Color previous = GUI.color;
+            GUI.color = BoxColor;
+            GUI.DrawTexture(_rect, Texture2D.whiteTexture);
+            GUI.color = previous;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Mafi.Localization;
 
 namespace UtilitiesPP
@@ -9,6 +10,9 @@ namespace UtilitiesPP
     /// </summary>
     public static class ModTranslation
     {
+        /// <summary>Languages whose text needs more room.</summary>
+        private static readonly HashSet<string> s_wideLanguages = new HashSet<string> { "zh", "ja", "ko", "ru", "de", "fr" };
+
         /// <summary>Returns the text for an English key: the key itself.</summary>
         public static string Get(string englishKey)
         {
@@ -24,7 +28,7 @@ namespace UtilitiesPP
         /// <summary>True when the game's current language needs wider text columns.</summary>
         public static bool IsWideLanguage
         {
-            get { return LocalizationManager.IsCurrentLanguageWide; }
+            get { return LocalizationManager.CurrentLanguage != null && s_wideLanguages.Contains(LocalizationManager.CurrentLanguage); }
         }
     }
 }

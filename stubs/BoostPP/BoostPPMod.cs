@@ -19,7 +19,6 @@ namespace BoostPP
         public static readonly Dictionary<string, (int Min, int Max)> EntityTypeLimits = new Dictionary<string, (int Min, int Max)>
         {
             { "MachineInspector", (20, 400) },
-            { "FarmInspector", (50, 200) },
         };
 
         public static int GetMinBoostForEntityType(string entityType)

@@ -14,32 +14,23 @@ namespace KeybindFramework
 
         private sealed class Bind
         {
-            public string[] Fields;
             public string Combo;
             public string Secondary;
         }
 
-        private sealed class ModBinds
-        {
-            public string Display;
-            public readonly List<string> Ids = new List<string>();
-            public readonly Dictionary<string, Bind> Binds = new Dictionary<string, Bind>();
-        }
-
-        private static readonly Dictionary<string, ModBinds> s_mods = new Dictionary<string, ModBinds>();
+        private static readonly Dictionary<string, Dictionary<string, Bind>> s_mods = new Dictionary<string, Dictionary<string, Bind>>();
 
         /// <summary>Registers (or re-registers) a mod's keybinds; each starts bound to its defaults.</summary>
         public static void RegisterRaw(string modId, string display, string[] descriptors)
         {
-            var mod = new ModBinds { Display = display };
+            var binds = new Dictionary<string, Bind>();
             foreach (string descriptor in descriptors)
             {
                 string[] fields = descriptor.Split(SEP);
                 string id = fields[0];
-                if (!mod.Binds.ContainsKey(id)) mod.Ids.Add(id);
-                mod.Binds[id] = new Bind { Fields = fields, Combo = fields[3], Secondary = fields[4] };
+                binds[id] = new Bind { Combo = fields[3], Secondary = fields[4] };
             }
-            s_mods[modId] = mod;
+            s_mods[modId] = binds;
         }
 
         /// <summary>The user's primary binding, or null when the id is not registered.</summary>
@@ -62,16 +53,10 @@ namespace KeybindFramework
             bind.Combo = combo;
         }
 
-        /// <summary>Stand-in only: the ids a mod registered, in order (empty when none).</summary>
-        public static IReadOnlyList<string> RegisteredIds(string modId)
-        {
-            return s_mods.TryGetValue(modId, out ModBinds mod) ? mod.Ids : (IReadOnlyList<string>)Array.Empty<string>();
-        }
-
         private static Bind find(string modId, string id)
         {
             if (modId == null || id == null) return null;
-            return s_mods.TryGetValue(modId, out ModBinds mod) && mod.Binds.TryGetValue(id, out Bind bind) ? bind : null;
+            return s_mods.TryGetValue(modId, out Dictionary<string, Bind> binds) && binds.TryGetValue(id, out Bind bind) ? bind : null;
         }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for the game's Mafi.Core assembly: a plain replacement so the mod runs outside the game.
-using System.Collections.Generic;
 
 namespace Mafi.Localization
 {
@@ -50,13 +49,8 @@ namespace Mafi.Localization
 
     public static class LocalizationManager
     {
-        private static readonly HashSet<string> s_wideLanguages = new HashSet<string> { "zh", "ja", "ko", "ru", "de", "fr" };
-
         /// <summary>Language code of the game's current language.</summary>
         public static string CurrentLanguage { get; set; } = "en";
-
-        /// <summary>True for languages whose text needs more room.</summary>
-        public static bool IsCurrentLanguageWide => CurrentLanguage != null && s_wideLanguages.Contains(CurrentLanguage);
 
         public static LocStr CreateAlreadyLocalizedStr(string id, string text)
         {

@@ -113,9 +113,6 @@ namespace Mafi
     public readonly struct ColorRgba
     {
         public static readonly ColorRgba White = new ColorRgba(255, 255, 255);
-        public static readonly ColorRgba Black = new ColorRgba(0, 0, 0);
-        public static readonly ColorRgba Red = new ColorRgba(255, 0, 0);
-        public static readonly ColorRgba Green = new ColorRgba(0, 255, 0);
         public static readonly ColorRgba Yellow = new ColorRgba(255, 255, 0);
 
         public byte R { get; }

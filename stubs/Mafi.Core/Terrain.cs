@@ -13,11 +13,6 @@ namespace Mafi.Core.Terrain
             m_heights.TryGetValue(tile, out float height);
             return new HeightTilesF(Fix32.FromFloat(height));
         }
-
-        public void SetHeight(Tile2i tile, float height)
-        {
-            m_heights[tile] = height;
-        }
     }
 
     public class TreesManager

@@ -35,16 +35,12 @@ namespace UnityEngine
         /// <summary>unscaledTime in double precision.</summary>
         internal static double Now { get { return s_time; } }
 
-        /// <summary>The live GameObjects, in creation order.</summary>
-        public static IReadOnlyList<GameObject> AllGameObjects { get { return s_gameObjects.ToArray(); } }
-
         public static void Step()
         {
             Time.frameCount += 1;
             s_time += 1.0 / 60.0;
             Time.unscaledTime = (float)s_time;
             Time.deltaTime = 1f / 60f;
-            GUI.DrawnThisFrame.Clear();
 
             var behaviours = new List<MonoBehaviour>();
             foreach (var go in s_gameObjects.ToArray()) {
@@ -89,7 +85,6 @@ namespace UnityEngine
             ScheduledItem.Clear();
             PointerCaptureHelper.Clear();
             Input.ClearAll();
-            GUI.DrawnThisFrame.Clear();
             GUI.color = Color.white;
             Time.unscaledTime = 0f;
             Time.deltaTime = 0f;
@@ -113,15 +108,6 @@ namespace UnityEngine
             s_coroutines.Add(co);
             Advance(co);
             return co;
-        }
-
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var co in s_coroutines) {
-                if (ReferenceEquals(co.m_owner, owner)) {
-                    co.m_done = true;
-                }
-            }
         }
 
         private static void AdvanceCoroutines()

@@ -83,14 +83,13 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Input state that the host sets before a frame. Going from up to held raises the Down edge,
-    /// held to up the Up edge; edges last until the end of the next EngineLoop.Step().
+    /// Input state that the host sets before a frame. Going from up to held raises the Down edge
+    /// (the mouse buttons also have the Up edge); edges last until the end of the next EngineLoop.Step().
     /// </summary>
     public static class Input
     {
         private static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> s_keysUp = new HashSet<KeyCode>();
         private static readonly HashSet<int> s_buttons = new HashSet<int>();
         private static readonly HashSet<int> s_buttonsDown = new HashSet<int>();
         private static readonly HashSet<int> s_buttonsUp = new HashSet<int>();
@@ -106,11 +105,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key)
         {
             return s_keysDown.Contains(key);
-        }
-
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return s_keysUp.Contains(key);
         }
 
         public static bool GetMouseButton(int button)
@@ -132,8 +126,8 @@ namespace UnityEngine
         {
             if (held && s_keys.Add(key)) {
                 s_keysDown.Add(key);
-            } else if (!held && s_keys.Remove(key)) {
-                s_keysUp.Add(key);
+            } else if (!held) {
+                s_keys.Remove(key);
             }
         }
 
@@ -149,7 +143,6 @@ namespace UnityEngine
         internal static void ClearEdges()
         {
             s_keysDown.Clear();
-            s_keysUp.Clear();
             s_buttonsDown.Clear();
             s_buttonsUp.Clear();
         }

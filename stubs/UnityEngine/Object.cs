@@ -158,11 +158,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetActive(bool value)
-        {
-            m_activeSelf = value;
-        }
-
         /// <summary>First live GameObject with this name.</summary>
         public static GameObject Find(string name)
         {
@@ -207,12 +202,6 @@ namespace UnityEngine
                 }
             }
             return result.ToArray();
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            var all = GetComponentsInChildren<T>(false);
-            return all.Length > 0 ? all[0] : default(T);
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -314,11 +303,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             return EngineLoop.StartCoroutine(this, routine);
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineLoop.StopCoroutines(this);
         }
     }
 

@@ -140,11 +140,6 @@ namespace UnityEngine
         {
             m_ints[name] = value;
         }
-
-        public int GetInt(string name)
-        {
-            return m_ints.TryGetValue(name, out var value) ? value : 0;
-        }
     }
 
     public class Mesh : Object
@@ -206,10 +201,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-    }
-
-    public class BoxCollider : Collider
-    {
     }
 
     public enum TextAnchor
@@ -334,19 +325,10 @@ namespace UnityEngine
     /// <summary>Immediate-mode drawing: records what OnGUI drew this frame.</summary>
     public static class GUI
     {
-        /// <summary>Rects drawn since the start of the current EngineLoop.Step().</summary>
-        public static readonly List<Rect> DrawnThisFrame = new List<Rect>();
-
         public static Color color { get; set; } = Color.white;
 
         public static void DrawTexture(Rect position, Texture image)
         {
-            DrawnThisFrame.Add(position);
-        }
-
-        public static void Box(Rect position, string text)
-        {
-            DrawnThisFrame.Add(position);
         }
     }
 }

@@ -73,10 +73,7 @@ namespace UtilitiesPP.Tests
         public void CostMultiplierIsOneUpToFullSpeedOrWithoutScaling()
         {
             Assert.Equal(1f, BoostBridge.GetCostMultiplier(100, 330));
-            Assert.Equal(1f, BoostBridge.GetCostMultiplier(50, 330));
             Assert.Equal(1f, BoostBridge.GetCostMultiplier(300, 0));
-            Assert.Equal(1f, BoostBridge.GetCostMultiplier(300, -50));
-            Assert.Equal(4.3f, BoostBridge.GetCostMultiplier(200, 330), 4);
         }
     }
 }

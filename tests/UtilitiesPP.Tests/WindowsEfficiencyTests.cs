@@ -39,8 +39,7 @@ namespace UtilitiesPP.Tests
             Assert.Equal("0", File.ReadAllText(SaveDir("window_persistence.txt")));
             Assert.False(File.Exists(SaveDir("TestSave/window_positions.txt")));
             // A new run starts switched on; the file switches it off again.
-            typeof(WindowPositionPersistence).GetField("s_isEnabled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
-            Assert.Contains("[ ] Remember window positions", Run("load TestSave", "click Overlord", "click Windows", "ui"));
+            Assert.Contains("[ ] Remember window positions", RunExample("--save TestSave", "click Overlord", "click Windows", "ui"));
         }
 
         [Fact]

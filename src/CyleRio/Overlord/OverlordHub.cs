@@ -47,9 +47,6 @@ namespace CyleRio.Overlord {
         /// <summary>Registered tabs, ordered by their order (ties keep registration order).</summary>
         internal static IReadOnlyList<Tab> Tabs { get { return s_tabs; } }
 
-        /// <summary>The hub window of the current HUD, or null before it is first opened.</summary>
-        public static OverlordWindow Window { get { return s_window; } }
-
         public static string Tr(string text) {
             return text;
         }
@@ -174,7 +171,7 @@ namespace CyleRio.Overlord {
         }
 
         public static void CloseIfOpen(HudController hud) {
-            if (s_window != null && s_window.IsOpen) {
+            if (s_window != null && s_windowHud == hud && s_window.IsOpen) {
                 s_window.Close();
             }
         }

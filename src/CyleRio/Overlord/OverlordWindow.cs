@@ -15,14 +15,14 @@ namespace CyleRio.Overlord {
         private const int DefaultWidth = 1030;
         private const int DefaultHeight = 1000;
 
-        private readonly Row m_tabRow;
-        private readonly Column m_content;
-        private readonly ButtonText m_saveProfile;
-        private readonly ButtonText m_loadProfile;
-        private readonly List<ButtonText> m_tabButtons = new List<ButtonText>();
-        private readonly Dictionary<OverlordHub.Tab, UiComponent> m_contents
+        private readonly Row _tabRow;
+        private readonly Column _content;
+        private readonly ButtonText _saveProfile;
+        private readonly ButtonText _loadProfile;
+        private readonly List<ButtonText> _tabButtons = new List<ButtonText>();
+        private readonly Dictionary<OverlordHub.Tab, UiComponent> _contents
             = new Dictionary<OverlordHub.Tab, UiComponent>();
-        private int m_builtVersion = -1;
+        private int _builtVersion = -1;
 
         public string ActiveModId { get; private set; }
 
@@ -43,17 +43,17 @@ namespace CyleRio.Overlord {
         }
 
         public OverlordWindow() : base(OverlordHub.Tr("Bradelin++ Overlord").AsLoc()) {
-            m_tabRow = new Row();
-            m_content = new Column();
+            _tabRow = new Row();
+            _content = new Column();
             var footer = new Row();
-            m_saveProfile = new ButtonText(Button.General, OverlordHub.Tr("Save profile").AsLoc(),
+            _saveProfile = new ButtonText(Button.General, OverlordHub.Tr("Save profile").AsLoc(),
                     () => RunProfile(true));
-            m_loadProfile = new ButtonText(Button.General, OverlordHub.Tr("Load profile").AsLoc(),
+            _loadProfile = new ButtonText(Button.General, OverlordHub.Tr("Load profile").AsLoc(),
                     () => RunProfile(false));
-            footer.Add(m_saveProfile);
-            footer.Add(m_loadProfile);
-            Body.Add(m_tabRow);
-            Body.Add(m_content);
+            footer.Add(_saveProfile);
+            footer.Add(_loadProfile);
+            Body.Add(_tabRow);
+            Body.Add(_content);
             Body.Add(footer);
 
             WindowHelper.MakeDraggable(this);
@@ -73,23 +73,23 @@ namespace CyleRio.Overlord {
             RebuildTabs();
             var tab = OverlordHub.FindTab(modId);
             ActiveModId = tab != null ? tab.ModId : null;
-            foreach (var content in m_contents.Values) {
+            foreach (var content in _contents.Values) {
                 content.Hide();
             }
             if (tab != null) {
                 UiComponent content;
-                if (!m_contents.TryGetValue(tab, out content)) {
+                if (!_contents.TryGetValue(tab, out content)) {
                     content = tab.Factory();
-                    m_contents[tab] = content;
-                    m_content.Add(content);
+                    _contents[tab] = content;
+                    _content.Add(content);
                 }
                 content.Show();
             }
             Action save;
             Action load;
             bool hasProfile = OverlordHub.TryGetProfile(ActiveModId, out save, out load);
-            m_saveProfile.RootElement.SetEnabled(hasProfile && save != null);
-            m_loadProfile.RootElement.SetEnabled(hasProfile && load != null);
+            _saveProfile.RootElement.SetEnabled(hasProfile && save != null);
+            _loadProfile.RootElement.SetEnabled(hasProfile && load != null);
 
             ApplySize();
             OverlordResize.UpdateGripVisibility(ActiveModId);
@@ -104,19 +104,19 @@ namespace CyleRio.Overlord {
         /// content of tabs that were replaced.
         /// </summary>
         private void RebuildTabs() {
-            if (m_builtVersion == OverlordHub.TabsVersion) {
+            if (_builtVersion == OverlordHub.TabsVersion) {
                 return;
             }
-            m_builtVersion = OverlordHub.TabsVersion;
-            foreach (var button in m_tabButtons) {
-                m_tabRow.Remove(button);
+            _builtVersion = OverlordHub.TabsVersion;
+            foreach (var button in _tabButtons) {
+                _tabRow.Remove(button);
             }
-            m_tabButtons.Clear();
+            _tabButtons.Clear();
             var tabs = OverlordHub.Tabs;
-            foreach (var stale in new List<OverlordHub.Tab>(m_contents.Keys)) {
+            foreach (var stale in new List<OverlordHub.Tab>(_contents.Keys)) {
                 if (!tabs.Contains(stale)) {
-                    m_content.Remove(m_contents[stale]);
-                    m_contents.Remove(stale);
+                    _content.Remove(_contents[stale]);
+                    _contents.Remove(stale);
                 }
             }
             foreach (var tab in tabs) {
@@ -126,8 +126,8 @@ namespace CyleRio.Overlord {
                         ShowTab(id);
                     }
                 });
-                m_tabButtons.Add(button);
-                m_tabRow.Add(button);
+                _tabButtons.Add(button);
+                _tabRow.Add(button);
             }
         }
 

@@ -22,9 +22,6 @@ namespace Mafi.Unity.UiToolkit.Library
             Add(m_contentArea.Fill());
         }
 
-        /// <summary>The title of the shown tab, or null when there is none.</summary>
-        public string ActiveTabTitle => m_active?.Title.Value;
-
         /// <summary>
         /// Adds a tab. The first tab, or one added with <paramref name="switchTo"/>, is shown.
         /// <paramref name="scroll"/>, <paramref name="locked"/> and <paramref name="wideLocked"/> only shape the

@@ -30,22 +30,6 @@ namespace Mafi.Unity.UiToolkit.Component
         /// <summary>The components added to this one, in order.</summary>
         public IReadOnlyList<UiComponent> AllChildren => m_children;
 
-        /// <summary>False when this component or any element above it is hidden.</summary>
-        public bool IsVisible
-        {
-            get
-            {
-                for (VisualElement e = RootElement; e != null; e = e.parent)
-                {
-                    if (UiStyles.IsHidden(e))
-                    {
-                        return false;
-                    }
-                }
-                return true;
-            }
-        }
-
         public void Add(UiComponent child)
         {
             child.Parent?.Remove(child);

@@ -158,11 +158,5 @@ namespace Mafi.Unity.UiToolkit.Component
         {
             return px.IsAuto ? new StyleLength(StyleKeyword.Auto) : new StyleLength(px.Value);
         }
-
-        public static bool IsHidden(VisualElement e)
-        {
-            return (e.style.display.keyword == StyleKeyword.Undefined && e.style.display.value == DisplayStyle.None)
-                || (e.style.visibility.keyword == StyleKeyword.Undefined && e.style.visibility.value == Visibility.Hidden);
-        }
     }
 }

@@ -162,13 +162,6 @@ namespace UnityEngine.UIElements
             list.Add(new Callback { Original = callback, Invoke = e => callback((TEventType)e) });
         }
 
-        public void UnregisterCallback<TEventType>(EventCallback<TEventType> callback) where TEventType : EventBase
-        {
-            if (callback != null && m_callbacks.TryGetValue(typeof(TEventType), out var list)) {
-                list.RemoveAll(c => c.Original.Equals(callback));
-            }
-        }
-
         /// <summary>
         /// Delivers the event to this element's callbacks for its exact type, then to each ancestor
         /// until StopPropagation. A captured pointer's move/up goes to the capturing element instead.
