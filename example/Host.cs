@@ -406,6 +406,9 @@ namespace Example
                     + (highlighter.IsHighlighted(v) ? " selected" : ""));
             }
             _out.WriteLine("trees: " + Get<TreesManager>().Trees.Count + (Get<TreesRenderer>().TreesRendered ? " drawn" : " hidden"));
+            // Asked of the loaded assemblies only: naming the type would load the mod.
+            var cheat = AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetType("CheatPP.CheatPPMod")).FirstOrDefault(t => t != null);
+            if (cheat != null) _out.WriteLine("Cheat++ Instant Build: " + ((bool)cheat.GetProperty("InstantBuild").GetValue(null) ? "on" : "off"));
             _out.WriteLine("-------------");
         }
 

@@ -5,7 +5,8 @@ namespace Example
 {
     /// <summary>
     /// The host's part: loads the mod for a save, then runs one command a line from standard input.
-    /// Options: --save NAME, --with-keybinds, --with-boost, --overlord-owner MODID (another mod claimed the Overlord keybind first),
+    /// Options: --save NAME, --with-keybinds, --with-boost, --with-designer-toolkit, --with-cheatpp (its Instant Build on),
+    /// --overlord-owner MODID (another mod claimed the Overlord keybind first),
     /// --game-version X.Y.Z (the game's version, read by the mod once per process).
     /// </summary>
     public static class Program
@@ -19,6 +20,9 @@ namespace Example
                 // The other mods are found by type name in the loaded assemblies, so loading them is the switch.
                 else if (args[i] == "--with-keybinds") Assembly.Load("KeybindFramework");
                 else if (args[i] == "--with-boost") Assembly.Load("BoostPP");
+                else if (args[i] == "--with-designer-toolkit") Assembly.Load("DesignerToolkit");
+                // The player had switched Cheat++'s Instant Build on.
+                else if (args[i] == "--with-cheatpp") Assembly.Load("CheatPP").GetType("CheatPP.CheatPPMod").GetProperty("InstantBuild").SetValue(null, true);
                 else if (args[i] == "--game-version" && i + 1 < args.Length)
                 {
                     int[] v = Array.ConvertAll(args[++i].Split('.'), int.Parse);

@@ -70,7 +70,7 @@ namespace UtilitiesPP {
 
         /// <summary>
         /// Postfixes on ConstructionManager.StartConstruction and StartDeconstruction that finish
-        /// the job at once while BlueprintMode is on.
+        /// the job at once while BlueprintMode is on and the designer toolkit is not loaded.
         /// </summary>
         public static void ApplyPatches(Harmony harmony) {
             MethodInfo startConstruction = AccessTools.Method(typeof(ConstructionManager),
@@ -84,12 +84,12 @@ namespace UtilitiesPP {
         }
 
         private static void StartConstructionPostfix(ConstructionManager __instance, StaticEntity entity) {
-            if (!s_blueprintMode) { return; }
+            if (!s_blueprintMode || DesignerToolkitLoaded) { return; }
             __instance.CompleteConstruction(entity);
         }
 
         private static void StartDeconstructionPostfix(ConstructionManager __instance, StaticEntity entity) {
-            if (!s_blueprintMode) { return; }
+            if (!s_blueprintMode || DesignerToolkitLoaded) { return; }
             __instance.CompleteDeconstruction(entity);
         }
 

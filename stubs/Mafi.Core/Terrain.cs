@@ -3,15 +3,12 @@ using System.Collections.Generic;
 
 namespace Mafi.Core.Terrain
 {
-    /// <summary>Ground height per tile; tiles never set are at height 0.</summary>
+    /// <summary>Ground height per tile: the stand-in's ground is flat, at height 0.</summary>
     public class TerrainManager
     {
-        private readonly Dictionary<Tile2i, float> m_heights = new Dictionary<Tile2i, float>();
-
         public HeightTilesF GetHeight(Tile2i tile)
         {
-            m_heights.TryGetValue(tile, out float height);
-            return new HeightTilesF(Fix32.FromFloat(height));
+            return new HeightTilesF(Fix32.FromFloat(0f));
         }
     }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using CyleRio.Overlord;
 using Mafi.Core.Entities;
 using Mafi.Core.Entities.Static;
@@ -38,6 +39,26 @@ namespace UtilitiesPP.Tests
             Run(InstaMode);
             Assert.False(BlueprintBuildersState.BlueprintMode);
             Assert.Equal(new[] { "0" }, File.ReadAllLines(Directory.GetFiles(SettingsDir, "blueprint_builders.txt", SearchOption.AllDirectories)[0]));
+        }
+
+        [Fact]
+        public void Job5_WithTheDesignerToolkitLoadedTheBlueprintToolsAreOffAndTheHeightKeysMoveToCtrl()
+        {
+            Run("click Overlord", "click Tools", InstaMode);
+            string output = RunExample("--with-designer-toolkit --save TestSave", "pause on", "blueprint Smelters 60 120", "demolish 11",
+                "click Overlord", "click Tools", "click Drag Upgrade", "drag 790 910 905 930", "world", "click Belts/Pipes", "press LeftControl+PageDown", "ui");
+            Assert.Contains("#32 surplus-only InConstruction", output);
+            Assert.Contains("Ordered #11 demolished: marked for deconstruction.", output);
+            Assert.Contains("#12 Storage StorageT2 ", output);
+            Assert.Contains("[x] Level 19 [ ] Level 20", output);
+        }
+
+        [Fact]
+        public void Job5_BlueprintModeSwitchesCheatPPsInstantBuildOff()
+        {
+            Assert.Matches(new Regex("Instant Build: on.*Toggled.*: on\\..*Instant Build: off", RegexOptions.Singleline),
+                RunExample("--with-cheatpp --save TestSave", "world", "click Overlord", "click Tools", InstaMode, "world"));
+            Assert.Contains("Cheat++ Instant Build: off", RunExample("--with-cheatpp --save TestSave", "world"));
         }
 
         [Fact]
