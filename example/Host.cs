@@ -406,8 +406,7 @@ namespace Example
                     + (highlighter.IsHighlighted(v) ? " selected" : ""));
             }
             _out.WriteLine("trees: " + Get<TreesManager>().Trees.Count + (Get<TreesRenderer>().TreesRendered ? " drawn" : " hidden"));
-            // Asked of the loaded assemblies only: naming the type would load the mod.
-            var cheat = AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetType("CheatPP.CheatPPMod")).FirstOrDefault(t => t != null);
+            var cheat = LoadedType("CheatPP.CheatPPMod");
             if (cheat != null) _out.WriteLine("Cheat++ Instant Build: " + ((bool)cheat.GetProperty("InstantBuild").GetValue(null) ? "on" : "off"));
             _out.WriteLine("-------------");
         }
@@ -434,10 +433,15 @@ namespace Example
             _out.WriteLine("Ordered #" + id + " demolished: " + (e.IsDestroyed ? "gone." : "marked for deconstruction."));
         }
 
+        // Asked of the loaded assemblies only: naming the type would load the mod.
+        private static Type LoadedType(string name)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetType(name)).FirstOrDefault(t => t != null);
+        }
+
         private void Bind(string id, string combo)
         {
-            // Asked of the loaded assemblies only: naming the type would load the mod.
-            var api = AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetType("KeybindFramework.KeybindFrameworkApi")).FirstOrDefault(t => t != null);
+            var api = LoadedType("KeybindFramework.KeybindFrameworkApi");
             if (api == null)
             {
                 _out.WriteLine("KeybindFramework is not loaded (start with --with-keybinds).");
