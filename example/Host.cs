@@ -250,7 +250,7 @@ namespace Example
             _out.WriteLine("Typed '" + value + "' beside '" + text + "': now " + field.value + ".");
         }
 
-        private static VisualElement FindGrip()
+        public static VisualElement FindGrip()
         {
             return VisibleOnScreen().FirstOrDefault(e => e.tooltip != null && e.tooltip.StartsWith("Drag to make this window bigger"));
         }

@@ -47,6 +47,12 @@ namespace UtilitiesPP {
             EfficiencyLabels.RepositionLabel(_entityId);
         }
 
+        /// <summary>The label's text material is its own clone, so it goes with the label.</summary>
+        private void OnDestroy() {
+            var mr = GetComponent<MeshRenderer>();
+            if (mr != null) Destroy(mr.sharedMaterial);
+        }
+
         private void Update() {
             if (_machine == null || _tm == null) return;
 

@@ -316,7 +316,8 @@ namespace UtilitiesPP
             if (meshRenderer != null)
             {
                 // Accessing .material clones it per label, so these depth settings do not touch
-                // the font's shared material.
+                // the font's shared material. EfficiencyLabelUpdater destroys the clone with the
+                // label.
                 var mat = meshRenderer.material;
                 // Queue 5005 puts the text after the bg (5000) and frame (4999), so it draws over
                 // them.

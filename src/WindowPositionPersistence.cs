@@ -362,17 +362,19 @@ namespace UtilitiesPP {
             PropertyInfo current = enumType.GetProperty("Current");
             if (moveNext == null || current == null) return;
 
-            // Each item is read as a window directly; the type name of each item becomes the key,
-            // so one entry per window type, last instance wins.
+            // Each item is a key/value pair whose value is the window; the type name of each window
+            // becomes the key, so one entry per window type, last instance wins.
             while ((bool)moveNext.Invoke(enumerator, null)) {
                 object kvp = current.GetValue(enumerator);
                 if (kvp == null) continue;
-                if (!TryReadTranslate(kvp, out Vector2 pos)) continue;
+                object window = kvp.GetType().GetProperty("Value")?.GetValue(kvp);
+                if (window == null) continue;
+                if (!TryReadTranslate(window, out Vector2 pos)) continue;
                 // Skip zero/empty captures so a placeholder "0,0" doesn't
                 // overwrite the last real position.
                 if (pos.x == 0f && pos.y == 0f) continue;
 
-                string typeName = kvp.GetType().FullName;
+                string typeName = window.GetType().FullName;
                 if (string.IsNullOrEmpty(typeName)) continue;
                 s_savedPositions[typeName] = pos;
             }

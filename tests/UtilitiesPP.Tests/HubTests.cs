@@ -7,6 +7,7 @@ using Mafi;
 using Mafi.Unity;
 using Mafi.Unity.Camera;
 using UnityEngine;
+using UnityEngine.UIElements;
 using Xunit;
 
 namespace UtilitiesPP.Tests
@@ -47,6 +48,12 @@ namespace UtilitiesPP.Tests
             int pans = Host.Get<OrbitalCameraModel>().EdgePanCount;
             Run("leftclick 1919 500");
             Assert.True(Host.Get<OrbitalCameraModel>().EdgePanCount > pans);
+            // A release after the grip lost the pointer's capture still ends the drag.
+            var grip = Host.FindGrip();
+            grip.SendEvent(new PointerDownEvent { button = 0, clickCount = 1, pointerId = 1 });
+            PointerCaptureHelper.ReleasePointer(grip, 1);
+            grip.SendEvent(new PointerUpEvent { pointerId = 1 });
+            Assert.False(OverlordResize.IsDragging);
 
             // A new process reads the size back.
             Host.Dispose();

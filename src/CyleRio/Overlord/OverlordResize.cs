@@ -115,8 +115,9 @@ namespace CyleRio.Overlord {
                 frame.Add(grip);
                 s_grip = grip;
 
-                // Clears a shared drag flag that might still be set, so IsDragging starts false
-                // for the new grip.
+                // Clears a drag pointer and a shared drag flag that might still be set, so
+                // IsDragging starts false for the new grip.
+                s_pointerId = -1;
                 SetDragActive(false);
                 UpdateGripVisibility(window.ActiveModId);
                 EnsureCameraPatch();
@@ -257,12 +258,17 @@ namespace CyleRio.Overlord {
             if (s_grip == null || evt.pointerId != s_pointerId) {
                 return;
             }
-            if (!PointerCaptureHelper.HasPointerCapture(s_grip.RootElement,
+            // A release after capture was lost still ends the drag. With capture held, the
+            // release point is applied once more, since Apply skips later moves in a frame.
+            if (PointerCaptureHelper.HasPointerCapture(s_grip.RootElement,
                     evt.pointerId)) {
-                return;
+                var delta = (Vector2)evt.position - s_dragStart;
+                s_lastApplyFrame = -1;
+                Apply(s_dragBaseWidth + Mathf.RoundToInt(delta.x),
+                      s_dragBaseHeight + Mathf.RoundToInt(delta.y));
+                PointerCaptureHelper.ReleasePointer(s_grip.RootElement,
+                                                    evt.pointerId);
             }
-            PointerCaptureHelper.ReleasePointer(s_grip.RootElement,
-                                                evt.pointerId);
             s_pointerId = -1;
             SetDragActive(false);
             Save();

@@ -1,4 +1,5 @@
 // Stand-in for the game's Mafi.Unity assembly (entity inspector windows): a plain replacement so the mod runs outside the game.
+using System;
 using System.Collections.Generic;
 using Mafi.Core.Entities.Static;
 using Mafi.Core.Factory.Machines;
@@ -42,7 +43,7 @@ namespace Mafi.Unity.Ui.Library.Inspectors
     public class InspectorsManager
     {
         private readonly UiRoot m_uiRoot;
-        private readonly List<Window> m_existingInstances = new List<Window>();
+        private readonly Dictionary<Type, Window> m_existingInstances = new Dictionary<Type, Window>();
 
         public InspectorsManager(UiRoot uiRoot)
         {
@@ -68,7 +69,7 @@ namespace Mafi.Unity.Ui.Library.Inspectors
 
         public void CloseAll()
         {
-            foreach (Window window in m_existingInstances)
+            foreach (Window window in m_existingInstances.Values)
             {
                 if (window.IsOpen) window.Close();
             }
@@ -76,12 +77,9 @@ namespace Mafi.Unity.Ui.Library.Inspectors
 
         private TInspector getOrCreate<TInspector>() where TInspector : Window, new()
         {
-            foreach (Window window in m_existingInstances)
-            {
-                if (window is TInspector existing) return existing;
-            }
+            if (m_existingInstances.TryGetValue(typeof(TInspector), out Window existing)) return (TInspector)existing;
             var created = new TInspector();
-            m_existingInstances.Add(created);
+            m_existingInstances.Add(typeof(TInspector), created);
             return created;
         }
     }
