@@ -47,7 +47,7 @@ namespace CyleRio.Overlord {
                     return true;
                 }
                 object v = AppDomain.CurrentDomain.GetData(DragKey);
-                return v is bool && (bool)v;
+                return v is bool active && active;
             }
         }
 
@@ -102,15 +102,15 @@ namespace CyleRio.Overlord {
                 AddDot(grip, 15, 14);
 
                 grip.Tooltip(
-                    (OverlordHub.Tr("Drag to make this window bigger so longer text fits. Double-click to reset it to the default size.")).AsLoc());
+                    OverlordHub.Tr("Drag to make this window bigger so longer text fits. Double-click to reset it to the default size.").AsLoc());
 
                 root.RegisterCallback<PointerDownEvent>(OnPointerDown);
                 root.RegisterCallback<PointerMoveEvent>(OnPointerMove);
                 root.RegisterCallback<PointerUpEvent>(OnPointerUp);
                 root.RegisterCallback<PointerEnterEvent>(evt
-                        => { SetDotAlpha(1f); });
+                        => { SetDotAlpha(DotAlphaHover); });
                 root.RegisterCallback<PointerLeaveEvent>(evt
-                        => { SetDotAlpha(0.5f); });
+                        => { SetDotAlpha(DotAlphaIdle); });
 
                 frame.Add(grip);
                 s_grip = grip;
