@@ -102,27 +102,27 @@ namespace UtilitiesPP {
                     case Machine.State.Running:
                         text = pct + "%"; col = EfficiencyLabels.ColorForPct(pct); break;
                     case Machine.State.OutputNotAvailable:
-                        text = TEXT_FULL; col = EfficiencyLabels.ColorForSlot("output_full"); break;
+                        text = TEXT_FULL; col = EfficiencyLabels.ColorForSlot(EfficiencyColorState.OutputFull); break;
                     case Machine.State.InputsNotAvailable:
-                        if (noIn) { text = TEXT_NO_IN; col = EfficiencyLabels.ColorForSlot("no_input"); }
+                        if (noIn) { text = TEXT_NO_IN; col = EfficiencyLabels.ColorForSlot(EfficiencyColorState.NoInput); }
                         else { text = pct + "%"; col = EfficiencyLabels.ColorForPct(pct); }
                         break;
                     case Machine.State.PowerNotAvailable:
-                        text = TEXT_NO_PWR; col = EfficiencyLabels.ColorForSlot("no_power"); break;
+                        text = TEXT_NO_PWR; col = EfficiencyLabels.ColorForSlot(EfficiencyColorState.NoPower); break;
                     case Machine.State.PowerClusterNotAvailable:
-                        text = TEXT_NO_CPU; col = EfficiencyLabels.ColorForSlot("no_computing"); break;
+                        text = TEXT_NO_CPU; col = EfficiencyLabels.ColorForSlot(EfficiencyColorState.NoComputing); break;
                     case Machine.State.NoWorkers:
-                        text = TEXT_NO_WRK; col = EfficiencyLabels.ColorForSlot("no_workers"); break;
+                        text = TEXT_NO_WRK; col = EfficiencyLabels.ColorForSlot(EfficiencyColorState.NoWorkers); break;
                     case Machine.State.PermanentlyStopped:
-                        text = TEXT_BROKEN; col = EfficiencyLabels.ColorForSlot("broken"); break;
+                        text = TEXT_BROKEN; col = EfficiencyLabels.ColorForSlot(EfficiencyColorState.Broken); break;
                     case Machine.State.Disabled:
-                        text = TEXT_OFF; col = EfficiencyLabels.ColorForSlot("paused"); break;
+                        text = TEXT_OFF; col = EfficiencyLabels.ColorForSlot(EfficiencyColorState.Paused); break;
                     case Machine.State.EmergencyStopped:
                         text = "";
-                        col = EfficiencyLabels.ColorForSlot("paused"); break;
+                        col = EfficiencyLabels.ColorForSlot(EfficiencyColorState.Paused); break;
                     default:
                         text = "";
-                        col = EfficiencyLabels.ColorForSlot("paused"); break;
+                        col = EfficiencyLabels.ColorForSlot(EfficiencyColorState.Paused); break;
                 }
 
                 _tm.text = text;
@@ -320,7 +320,7 @@ namespace UtilitiesPP {
             try {
                 if (__instance == null || __instance.Entity == null) return;
                 // Only machines (not pipes, storage crates, etc.).
-                if (!(__instance.Entity is Mafi.Core.Factory.Machines.Machine m)) return;
+                if (!(__instance.Entity is Machine m)) return;
                 EfficiencyLabels.RegisterMachine(m.Id.Value, __instance.gameObject, m);
             } catch {}
         }

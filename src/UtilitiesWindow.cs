@@ -81,17 +81,17 @@ namespace UtilitiesPP
         // State slot keys and their display labels.
         private static readonly (string Key, string Label)[] COLOR_SLOTS = new (string Key, string Label)[]
         {
-            ("working_high", "Running 75-100%"),
-            ("working_mid", "Running 50-74%"),
-            ("working_low", "Running 1-49%"),
-            ("working_min", "Running below 1%"),
-            ("output_full", "Output full"),
-            ("no_input", "No input"),
-            ("no_power", "No power"),
-            ("no_computing", "No computing"),
-            ("no_workers", "No workers"),
-            ("broken", "Broken"),
-            ("paused", "Paused / off"),
+            (EfficiencyColorState.WorkingHigh, "Running 75-100%"),
+            (EfficiencyColorState.WorkingMid, "Running 50-74%"),
+            (EfficiencyColorState.WorkingLow, "Running 1-49%"),
+            (EfficiencyColorState.WorkingMin, "Running below 1%"),
+            (EfficiencyColorState.OutputFull, "Output full"),
+            (EfficiencyColorState.NoInput, "No input"),
+            (EfficiencyColorState.NoPower, "No power"),
+            (EfficiencyColorState.NoComputing, "No computing"),
+            (EfficiencyColorState.NoWorkers, "No workers"),
+            (EfficiencyColorState.Broken, "Broken"),
+            (EfficiencyColorState.Paused, "Paused / off"),
         };
 
         // Preset color picker palette, shown 8 swatches per row: saturated shades across
