@@ -130,9 +130,9 @@ namespace UtilitiesPP {
                     "Mafi.Unity.Entities.MbBasedEntitiesRenderer, Mafi.Unity",
                     "Utilities++ category filter (buildings renderer)");
                 if (mbType != null) {
-                    Option<object> nmb = resolver.TryResolve(mbType);
-                    if (nmb.HasValue) {
-                        s_mbRenderer = nmb.Value;
+                    Option<object> mbRenderer = resolver.TryResolve(mbType);
+                    if (mbRenderer.HasValue) {
+                        s_mbRenderer = mbRenderer.Value;
                         s_renderedEntitiesProp = mbType.GetProperty(
                             "RenderedEntities",
                             BindingFlags.Instance | BindingFlags.Public);
@@ -144,9 +144,9 @@ namespace UtilitiesPP {
                     "Mafi.Unity.Terrain.TreesRenderer, Mafi.Unity",
                     "Utilities++ category filter (trees renderer)");
                 if (treesType != null) {
-                    Option<object> ntr = resolver.TryResolve(treesType);
-                    if (ntr.HasValue) {
-                        s_treesRenderer = ntr.Value;
+                    Option<object> treesRenderer = resolver.TryResolve(treesType);
+                    if (treesRenderer.HasValue) {
+                        s_treesRenderer = treesRenderer.Value;
                         s_setTreeRenderingState = treesType.GetMethod(
                             "SetTreeRenderingState",
                             BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
@@ -158,9 +158,9 @@ namespace UtilitiesPP {
                     "Mafi.Unity.Entities.Static.InstancedChunkBasedLayoutEntitiesRenderer, Mafi.Unity",
                     "Utilities++ category filter (layout renderer)");
                 if (layoutType != null) {
-                    Option<object> nlr = resolver.TryResolve(layoutType);
-                    if (nlr.HasValue) {
-                        s_layoutRenderer = nlr.Value;
+                    Option<object> layoutRenderer = resolver.TryResolve(layoutType);
+                    if (layoutRenderer.HasValue) {
+                        s_layoutRenderer = layoutRenderer.Value;
                         s_layoutAdd = layoutType.GetMethod(
                             "AddEntityOnSync",
                             BindingFlags.Instance | BindingFlags.Public);
@@ -181,9 +181,9 @@ namespace UtilitiesPP {
                     "Mafi.Core.Entities.EntitiesManager, Mafi.Core",
                     "Utilities++ category filter (entities manager)");
                 if (emType != null) {
-                    Option<object> nem = resolver.TryResolve(emType);
-                    if (nem.HasValue) {
-                        s_entitiesManager = nem.Value;
+                    Option<object> entitiesManager = resolver.TryResolve(emType);
+                    if (entitiesManager.HasValue) {
+                        s_entitiesManager = entitiesManager.Value;
                         foreach (MethodInfo m in emType.GetMethods(BindingFlags.Instance | BindingFlags.Public)) {
                             // Only the zero-parameter generic definition is kept; it is closed
                             // over the decoration or office type at each call.
@@ -197,9 +197,9 @@ namespace UtilitiesPP {
                 // GameTime — pass instance to layout Add/Remove. Resolve best-effort.
                 try {
                     // If resolving throws, a fresh GameTime is passed to the layout calls instead.
-                    s_gameTime = resolver.Resolve<Mafi.Core.GameTime>();
+                    s_gameTime = resolver.Resolve<GameTime>();
                 } catch {
-                    s_gameTime = new Mafi.Core.GameTime();
+                    s_gameTime = new GameTime();
                 }
 
                 s_initialized = true;
@@ -431,7 +431,7 @@ namespace UtilitiesPP {
                     // Starts at 1 because slot 0 is always the entity.
                     for (int i = 1; i < ps.Length; i++) {
                         Type t = ps[i].ParameterType;
-                        if (t == typeof(Mafi.Core.GameTime)) {
+                        if (t == typeof(GameTime)) {
                             template[i] = s_gameTime;
                         } else if (t.IsEnum) {
                             template[i] = Enum.ToObject(t, 0);

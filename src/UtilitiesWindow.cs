@@ -55,7 +55,7 @@ namespace UtilitiesPP
         // shown next to each state label so the player can see what color each state uses.
         // _selectedColorSlot is the state key (e.g. "working_high") currently being edited via
         // the picker panel.
-        private readonly System.Collections.Generic.Dictionary<string, Button> _slotSwatches = new System.Collections.Generic.Dictionary<string, Button>();
+        private readonly Dictionary<string, Button> _slotSwatches = new Dictionary<string, Button>();
         private string _selectedColorSlot;
         private Label _editingLabel;
 
@@ -131,8 +131,8 @@ namespace UtilitiesPP
 
         // Session-scoped result cache for Loc("..."), keyed by the translated text, so
         // repeated strings reuse one registered localized string.
-        private static readonly System.Collections.Generic.Dictionary<string, LocStrFormatted> s_locCache
-            = new System.Collections.Generic.Dictionary<string, LocStrFormatted>();
+        private static readonly Dictionary<string, LocStrFormatted> s_locCache
+            = new Dictionary<string, LocStrFormatted>();
 
         // Counter for the "UPP_" localization ids minted by Loc and LocFmt.
         private static int s_locCounter;
@@ -144,7 +144,7 @@ namespace UtilitiesPP
             // Close transient UI when jumping tabs directly instead of closing the whole
             // window.
             _tabContainer.OnTabActivate(CloseEfficiencyColorPopup);
-            _tabContainer.Width(new Px((float)TabWidth()));
+            _tabContainer.Width(new Px(TabWidth()));
             // Registered under the "Utilities++" key; ApplyOverlordSize re-applies TabWidth to the
             // container and to every pinned column.
             CyleRio.Overlord.OverlordResize.RegisterResizeHandler("Utilities++", ApplyOverlordSize);
@@ -190,8 +190,8 @@ namespace UtilitiesPP
 
         // Tab content columns pinned to the shared tab width, so their width can be
         // re-applied when the Overlord size changes.
-        private readonly System.Collections.Generic.List<Column> _normalWidthPins =
-            new System.Collections.Generic.List<Column>();
+        private readonly List<Column> _normalWidthPins =
+            new List<Column>();
 
         /// <summary>
         /// Pins the inner column to the fixed tab width and records it for later resizes. The
@@ -307,17 +307,17 @@ namespace UtilitiesPP
                 .AlignItemsStart();
 
             // Left: Lifts, Sorters, Balancers — independent from the 5-column Level grid. Per-save.
-            var priceChangeClickCol = new Column(GAP);
-            priceChangeClickCol.Add(new Label(Loc("Show lifts, sorters & balancers")).Color(COLOR_HEADER));
+            var liftsSortersBalancersCol = new Column(GAP);
+            liftsSortersBalancersCol.Add(new Label(Loc("Show lifts, sorters & balancers")).Color(COLOR_HEADER));
             // The toggle is labelled "Show", so its value is the inverse of the stored Hide flag,
             // both when set here and in the callback.
-            priceChangeClickCol.Add(MakeToggleRowWithRef("Show Lifts", !CategoryFilterState.HideLifts, out _hideLiftsToggle,
+            liftsSortersBalancersCol.Add(MakeToggleRowWithRef("Show Lifts", !CategoryFilterState.HideLifts, out _hideLiftsToggle,
                 val => CategoryFilterState.SetHideLifts(!val),
                 "When unchecked, hides all Lifts regardless of height level — independent from the Level checkboxes above. Per-save."));
-            priceChangeClickCol.Add(MakeToggleRowWithRef("Show Sorters", !CategoryFilterState.HideSorters, out _hideSortersToggle,
+            liftsSortersBalancersCol.Add(MakeToggleRowWithRef("Show Sorters", !CategoryFilterState.HideSorters, out _hideSortersToggle,
                 val => CategoryFilterState.SetHideSorters(!val),
                 "When unchecked, hides all Sorters regardless of height level — independent from the Level checkboxes above. Per-save."));
-            priceChangeClickCol.Add(MakeToggleRowWithRef("Show Balancers", !CategoryFilterState.HideBalancers, out _hideBalancersToggle,
+            liftsSortersBalancersCol.Add(MakeToggleRowWithRef("Show Balancers", !CategoryFilterState.HideBalancers, out _hideBalancersToggle,
                 val => CategoryFilterState.SetHideBalancers(!val),
                 "When unchecked, hides all Balancers regardless of height level — independent from the Level checkboxes above. Per-save."));
 
@@ -334,7 +334,7 @@ namespace UtilitiesPP
                 val => CategoryFilterState.SetHideOffices(!val),
                 "When unchecked, hides all office buildings (Office I, II and III) so they don't block your factory view. Reversible. Per-save."));
 
-            extrasRow.Add(priceChangeClickCol);
+            extrasRow.Add(liftsSortersBalancersCol);
             extrasRow.Add(otherSettingsCol);
             root.Add(extrasRow);
 
@@ -559,7 +559,7 @@ namespace UtilitiesPP
                 // Slot i holds level i - 19, the reverse of toggleIndex = level - minIndex in
                 // BuildHeightFilterContent. This assumes every slot was filled when the tab was
                 // built.
-                _levelToggles[i].Value(HeightFilterState.IsLevelVisible(i + -19));
+                _levelToggles[i].Value(HeightFilterState.IsLevelVisible(i - 19));
             }
         }
 
@@ -834,7 +834,7 @@ namespace UtilitiesPP
             for (int r = 0; r < COLOR_PALETTE.Length; r += 8)
             {
                 var rowEl = new VisualElement();
-                rowEl.style.flexDirection = new StyleEnum<UnityEngine.UIElements.FlexDirection>(UnityEngine.UIElements.FlexDirection.Row);
+                rowEl.style.flexDirection = new StyleEnum<FlexDirection>(FlexDirection.Row);
                 rowEl.style.marginBottom = 4f;
                 for (int c = r; c < r + 8 && c < COLOR_PALETTE.Length; c++)
                 {
@@ -867,8 +867,8 @@ namespace UtilitiesPP
             BuildColorMixerSection(popup);
 
             var bottomRow = new VisualElement();
-            bottomRow.style.flexDirection = new StyleEnum<UnityEngine.UIElements.FlexDirection>(UnityEngine.UIElements.FlexDirection.Row);
-            bottomRow.style.justifyContent = new StyleEnum<UnityEngine.UIElements.Justify>(UnityEngine.UIElements.Justify.FlexEnd);
+            bottomRow.style.flexDirection = new StyleEnum<FlexDirection>(FlexDirection.Row);
+            bottomRow.style.justifyContent = new StyleEnum<Justify>(Justify.FlexEnd);
             bottomRow.style.marginTop = 6f;
 
             var closeLabel = new UnityEngine.UIElements.Label();
@@ -900,7 +900,7 @@ namespace UtilitiesPP
 
             var rowsRow = new Row(GAP).AlignItemsCenter();
 
-            var factors = new Column(GAP_SMALL)
+            var channelSliders = new Column(GAP_SMALL)
             {
                 RootElement = { style = { flexShrink = 0f, width = 330f } }
             };
@@ -924,11 +924,11 @@ namespace UtilitiesPP
             // _syncMixControls must only be built after all three calls.
             Action<int> setR = null, setG = null, setB = null;
 
-            factors.RootElement.Add(MakeChannelSlider("R", lineupLabelWidthPx, _mixR,
+            channelSliders.RootElement.Add(MakeChannelSlider("R", lineupLabelWidthPx, _mixR,
                 v => { _mixR = v; refreshPreview(); }, out setR));
-            factors.RootElement.Add(MakeChannelSlider("G", lineupLabelWidthPx, _mixG,
+            channelSliders.RootElement.Add(MakeChannelSlider("G", lineupLabelWidthPx, _mixG,
                 v => { _mixG = v; refreshPreview(); }, out setG));
-            factors.RootElement.Add(MakeChannelSlider("B", lineupLabelWidthPx, _mixB,
+            channelSliders.RootElement.Add(MakeChannelSlider("B", lineupLabelWidthPx, _mixB,
                 v => { _mixB = v; refreshPreview(); }, out setB));
 
             _syncMixControls = c =>
@@ -938,7 +938,7 @@ namespace UtilitiesPP
                 refreshPreview();
             };
 
-            rowsRow.Add(factors);
+            rowsRow.Add(channelSliders);
             rowsRow.RootElement.Add(preview);
             section.Add(rowsRow);
             // Mix values are kept within 0..255 by MakeChannelSlider, so the byte casts do not
@@ -1038,10 +1038,10 @@ namespace UtilitiesPP
             // onChanged is not called.
             setExternally = v =>
             {
-                int v2 = Mathf.Clamp(v, 0, 255);
-                last = v2;
-                slider.Value(v2);
-                tf.SetValueWithoutNotify(v2.ToString());
+                int clampedValue = Mathf.Clamp(v, 0, 255);
+                last = clampedValue;
+                slider.Value(clampedValue);
+                tf.SetValueWithoutNotify(clampedValue.ToString());
             };
 
             row.Add(slider);
@@ -1084,22 +1084,20 @@ namespace UtilitiesPP
             int min,
             int max,
             int initial,
-            System.Action<int> onChanged)
+            Action<int> onChanged)
         {
-            int lo = min;
-            int hi = max;
             var slider = new Slider()
-                .Range(lo, hi)
+                .Range(min, max)
                 .Label(Loc(label))
                 .LabelWidth(new Px(170f))
-                .ValueFormatter(Option<System.Func<Percent, LocStrFormatted>>
-                    .Create((Percent v) => Loc(Mathf.RoundToInt(lo + (v.ToFloat() * (hi - lo))).ToString() + "%")));
-            slider.Value(Mathf.Clamp(initial, lo, hi));
+                .ValueFormatter(Option<Func<Percent, LocStrFormatted>>
+                    .Create((Percent v) => Loc(Mathf.RoundToInt(min + (v.ToFloat() * (max - min))).ToString() + "%")));
+            slider.Value(Mathf.Clamp(initial, min, max));
             slider.RootElement.style.width = new StyleLength(new Length(100, LengthUnit.Percent));
-            var lastStored = Mathf.Clamp(initial, lo, hi);
+            var lastStored = Mathf.Clamp(initial, min, max);
             slider.OnValueChanged((_oldVal, newVal) =>
             {
-                int clampedValue = Mathf.Clamp(Mathf.RoundToInt(newVal), lo, hi);
+                int clampedValue = Mathf.Clamp(Mathf.RoundToInt(newVal), min, max);
                 // A value that rounds to the one already stored only snaps the slider back to the
                 // integer and does not call onChanged, so small moves within one step do not
                 // trigger saves.
@@ -1170,8 +1168,8 @@ namespace UtilitiesPP
                     if (imgConv == null) return null;
                     // The two-argument LoadImage(Texture2D, byte[]) overload is picked explicitly
                     // so the lookup is not ambiguous.
-                    System.Reflection.MethodInfo loadImage = imgConv.GetMethod("LoadImage",
-                        System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static,
+                    MethodInfo loadImage = imgConv.GetMethod("LoadImage",
+                        BindingFlags.Public | BindingFlags.Static,
                         null, new Type[] { typeof(Texture2D), typeof(byte[]) }, null);
                     if (loadImage == null) return null;
                     // The texture is cached even if decoding fails inside LoadImage; only thrown
