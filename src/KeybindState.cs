@@ -277,13 +277,12 @@ namespace UtilitiesPP
                         break;
                 }
             }
-            bool ok = LeftCtrlMatches(wantLeftCtrl)
+            return LeftCtrlMatches(wantLeftCtrl)
                    && wantRightCtrl  == Input.GetKey(KeyCode.RightControl)
                    && wantLeftShift  == Input.GetKey(KeyCode.LeftShift)
                    && wantRightShift == Input.GetKey(KeyCode.RightShift)
                    && wantLeftAlt    == Input.GetKey(KeyCode.LeftAlt)
                    && wantRightAlt   == RightAltDown();
-            return ok;
         }
 
         private static bool ComboDown(string combo)

@@ -48,8 +48,7 @@ namespace UtilitiesPP
                     BindingFlags.NonPublic | BindingFlags.Static);
                 var patchMethod = new HarmonyMethod(prefix);
 
-                harmony.Patch(setEntitiesToClone, prefix: patchMethod,
-                    postfix: null, transpiler: null, finalizer: null);
+                harmony.Patch(setEntitiesToClone, prefix: patchMethod);
             }
             catch { }
         }

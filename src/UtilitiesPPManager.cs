@@ -72,7 +72,7 @@ namespace UtilitiesPP
         /// folder.
         /// </summary>
         private static readonly string UtilitiesProfileFile = System.IO.Path.Combine(
-            System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
             "Captain of Industry", "Bradelin++ Saved settings", "Profiles", "Utilities++", "default.txt");
 
         public UtilitiesPPManager(

@@ -347,8 +347,7 @@ public class VehicleDragTool {
                         PropertyInfo? tileProp = xy!.GetType().GetProperty("Tile2i",
                             BindingFlags.Public | BindingFlags.Instance);
                         if (tileProp != null) {
-                            Tile2i tile = (Tile2i)tileProp.GetValue(xy)!;
-                            return tile;
+                            return (Tile2i)tileProp.GetValue(xy)!;
                         }
                     }
                 }

@@ -29,14 +29,14 @@ public class VehicleTypeToastPanel {
     private IVisualElementScheduledItem? _hideSchedule;
 
     public VehicleTypeToastPanel() {
-        _icon = new VehicleIcon().Size(Mafi.PxExtensions.px(44));
+        _icon = new VehicleIcon().Size(44.px());
 
         _label = new Label(LocStrFormatted.Empty);
         _label.RootElement.style.color = new StyleColor(new Color(1f, 1f, 1f, 1f));
         _label.RootElement.style.fontSize = 22f;
         _label.RootElement.style.unityFontStyleAndWeight = new StyleEnum<FontStyle>(FontStyle.Bold);
 
-        _content = new Row(new Mafi.Px(10f));
+        _content = new Row(new Px(10f));
         _content.AlignItemsCenter();
         _content.RootElement.style.paddingTop = 8f;
         _content.RootElement.style.paddingBottom = 8f;
@@ -48,11 +48,11 @@ public class VehicleTypeToastPanel {
 
         // The full-width wrapper with centred content keeps the toast horizontally centred at a
         // fixed vertical offset.
-        _wrapper = new Row(new Mafi.Px(0f));
+        _wrapper = new Row(new Px(0f));
         _wrapper.JustifyItemsCenter();
         _wrapper.RootElement.style.width = new StyleLength(new Length(100f, LengthUnit.Percent));
         _wrapper.Add(_content);
-        _wrapper.AbsolutePosition(new Mafi.Px(440f));
+        _wrapper.AbsolutePosition(new Px(440f));
         _wrapper.Hide();
     }
 
@@ -68,13 +68,13 @@ public class VehicleTypeToastPanel {
     }
 
     /// <summary>Show the toast with the given proto icon and status text. Auto-hides after seconds.</summary>
-    public void Show(Mafi.Core.Entities.Dynamic.DrivingEntityProto? proto, string text, float seconds) {
+    public void Show(DrivingEntityProto? proto, string text, float seconds) {
         if (proto != null) {
             _icon.Value(proto, true);
         } else {
             // With no proto the icon is given None, so a previous vehicle's icon is not left
             // visible.
-            _icon.Value(Mafi.Option<DrivingEntityProto>.None, true);
+            _icon.Value(Option<DrivingEntityProto>.None, true);
         }
         _label.Value(LocalizationManager.CreateAlreadyLocalizedStr("UPP_vtoast", text).AsFormatted);
         _wrapper.Show();

@@ -164,7 +164,7 @@ namespace UtilitiesPP {
             // Compares component by component: 1.x passes on Major, 0.9 passes on Minor, and 0.8.5
             // versus 0.8.6 is decided by Patch.
             if (current.Major != 0) return current.Major > 0;
-            if (current.Minor != 8) return current.Minor > 8; // e.g. 1.0.0 would qualify
+            if (current.Minor != 8) return current.Minor > 8; // e.g. 0.9.0 would qualify
             return current.Patch >= 6;
         }
 
