@@ -28,7 +28,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job3_LevelTogglesShowAllHideAllAndPageKeysHideBeltsAndPipes()
+        public void LevelTogglesShowAllHideAllAndPageKeysHideBeltsAndPipes()
         {
             Run("click Overlord", "toggle Level 1");
             string w = World();
@@ -87,7 +87,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job4_CategoryTogglesHideAndShowPerSaveAndHiddenIsNotSelected()
+        public void CategoryTogglesHideAndShowPerSaveAndHiddenIsNotSelected()
         {
             string[] rows = { "Show Housing & Services", "Show All Trees", "Show Offices", "Show Lifts", "Show Sorters", "Show Balancers" };
             string[] tiles = { "30,60", "36,60", "42,60", "180,70", "184,70", "188,70" };

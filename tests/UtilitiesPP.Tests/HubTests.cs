@@ -20,7 +20,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job1_ToolbarButtonAndAltWToggleTheHubOnThisModsTab()
+        public void ToolbarButtonAndAltWToggleTheHubOnThisModsTab()
         {
             string ui = Run("click Overlord", "ui");
             Assert.True(OverlordHub.IsShowing("Utilities++", Host.Get<Mafi.Unity.Ui.Hud.HudController>()));
@@ -39,7 +39,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job2_GripResizesWithoutEdgePanAndTheSizeOutlivesTheProcess()
+        public void GripResizesWithoutEdgePanAndTheSizeOutlivesTheProcess()
         {
             Assert.Contains("extra size 200 x 0; edge pans during the drag: 0.", Run("click Overlord", "grip 200 100"));
             string file = Find("window_size.txt");
@@ -83,7 +83,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job16_SaveProfileThenLoadProfileBringsTheControlsBack()
+        public void SaveProfileThenLoadProfileBringsTheControlsBack()
         {
             Assert.Contains("toast: Utilities++ profile saved.", Run("click Overlord", "toggle Show Lifts", "click Save profile", "ui"));
             string file = Find("default.txt");
@@ -113,7 +113,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job19_EscLeavesTheToolAndTheHubComesBackWithoutTheOutOfOrderLine()
+        public void EscLeavesTheToolAndTheHubComesBackWithoutTheOutOfOrderLine()
         {
             string ui = Run("click Overlord", "press LeftShift+LeftAlt+D", "ui");
             Assert.Contains("banner: Cancel Deconstruction", ui);

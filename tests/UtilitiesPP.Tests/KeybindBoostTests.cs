@@ -11,7 +11,7 @@ namespace UtilitiesPP.Tests
         private const string OverlayOff = "[ ] Show machine efficiency overlay";
 
         [Fact]
-        public void Job17_WithoutKeybindFrameworkTheDefaultCtrlETogglesTheOverlay()
+        public void WithoutKeybindFrameworkTheDefaultCtrlETogglesTheOverlay()
         {
             Assert.Contains("KeybindFramework is not loaded", Run("bind Util_EfficiencyToggle LeftControl + K"));
             Assert.Contains(OverlayOff, Run("click Overlord", "click Efficiency", "ui"));
@@ -21,7 +21,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job17_WithKeybindFrameworkReboundCombosWorkAndOnlyTheOwnerRegistersTheOverlordToggle()
+        public void WithKeybindFrameworkReboundCombosWorkAndOnlyTheOwnerRegistersTheOverlordToggle()
         {
             string owner = RunExample("--with-keybinds",
                 "click Overlord", "click Efficiency", "bind Util_EfficiencyToggle LeftControl + K",
@@ -60,7 +60,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job18_BoostBridgeGivesBoostPPsValuesWhenLoadedAndItsFallbacksOtherwise()
+        public void BoostBridgeGivesBoostPPsValuesWhenLoadedAndItsFallbacksOtherwise()
         {
             Assert.Contains("BoostPP not loaded: machine boost 10..260%, energy scaling 330, worker scaling 285; at 200% energy cost x4.3, workers x3.85.",
                 Run("boost 200"));

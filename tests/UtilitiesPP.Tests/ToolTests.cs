@@ -22,7 +22,7 @@ namespace UtilitiesPP.Tests
         private bool HubShowing() { return OverlordHub.IsShowing("Utilities++", Host.Get<HudController>()); }
 
         [Fact]
-        public void Job5_BlueprintModeFinishesPlacingAndDemolishingWhilePausedAndIsKeptPerSave()
+        public void BlueprintModeFinishesPlacingAndDemolishingWhilePausedAndIsKeptPerSave()
         {
             string placed = Run("click Overlord", "click Tools", InstaMode, "pause on", "blueprint Smelters 60 120", "demolish 11");
             Assert.Contains("#32 surplus-only Constructed, #33 normal Constructed, #34 normal Constructed.", placed);
@@ -42,7 +42,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job5_WithTheDesignerToolkitLoadedTheBlueprintToolsAreOffAndTheHeightKeysMoveToCtrl()
+        public void WithTheDesignerToolkitLoadedTheBlueprintToolsAreOffAndTheHeightKeysMoveToCtrl()
         {
             Run("click Overlord", "click Tools", InstaMode);
             string output = RunExample("--with-designer-toolkit --save TestSave", "pause on", "blueprint Smelters 60 120", "demolish 11",
@@ -54,7 +54,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job5_BlueprintModeSwitchesCheatPPsInstantBuildOff()
+        public void BlueprintModeSwitchesCheatPPsInstantBuildOff()
         {
             Assert.Matches(new Regex("Instant Build: on.*Toggled.*: on\\..*Instant Build: off", RegexOptions.Singleline),
                 RunExample("--with-cheatpp --save TestSave", "world", "click Overlord", "click Tools", InstaMode, "world"));
@@ -62,7 +62,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job6_DragUpgradeAndDowngradeChangeOneTierUntilEscBringsTheHubBack()
+        public void DragUpgradeAndDowngradeChangeOneTierUntilEscBringsTheHubBack()
         {
             string ui = Run("click Overlord", "click Tools", "click Drag Upgrade", "ui");
             Assert.False(HubShowing());
@@ -87,7 +87,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job6_DowngradeStepsDownAndSkipsTheTopTier()
+        public void DowngradeStepsDownAndSkipsTheTopTier()
         {
             Run("click Overlord", "click Tools", "click Drag Downgrade", "drag 790 910 905 930");
             Assert.Equal("StorageT1 StorageT1 StorageT3", Tiers());
@@ -96,7 +96,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job7_CleanupDeletesOnlyBeltsAndPipesConnectedOnFewerThanTwoEnds()
+        public void CleanupDeletesOnlyBeltsAndPipesConnectedOnFewerThanTwoEnds()
         {
             Run("click Overlord", "click Tools", "click Belt/Pipe Cleanup", "drag 1190 520 1390 610");
             Assert.Null(Entity(24));
@@ -106,7 +106,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job8_CancelDeconstructionFromButtonAndHotkeyUnmarksOnTheNextStep()
+        public void CancelDeconstructionFromButtonAndHotkeyUnmarksOnTheNextStep()
         {
             Assert.Contains("banner: Cancel Deconstruction", Run("click Overlord", "click Tools", "click Cancel Deconstruction", "ui"));
             Run("press Escape", "frames 1", "press LeftShift+LeftAlt+D");
@@ -119,7 +119,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job12_SurplusTogglesAreRadioButtonsCtrlSCyclesAndPlacementFollowsTheMode()
+        public void SurplusTogglesAreRadioButtonsCtrlSCyclesAndPlacementFollowsTheMode()
         {
             Run("click Overlord", "click Surplus Power");
             Assert.Contains("#32 surplus-only InConstruction, #33 surplus-only InConstruction, #34 surplus-only", Run("toggle Surplus ON", "blueprint Smelters 60 120"));

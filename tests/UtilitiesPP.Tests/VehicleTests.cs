@@ -17,7 +17,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job9_PickerGroupsVariants_MoverMovesThatGroupInTheBox_EmptyBoxReportsNone()
+        public void PickerGroupsVariants_MoverMovesThatGroupInTheBox_EmptyBoxReportsNone()
         {
             string popup = Run("click Overlord", "click Vehicle Mover", "click {no type}", "ui");
             Assert.Contains("Select vehicle type <X>\n      Excavator\n      Hauler\n      Pickup\n--", popup.Replace("\r", ""));
@@ -33,7 +33,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job10_MassRecoverWithNoTypeRecoversEveryVehicleInTheBox()
+        public void MassRecoverWithNoTypeRecoversEveryVehicleInTheBox()
         {
             Run("click Overlord", "click Vehicle Mover", "click Mass Recover", "drag 150 900 240 940", "sim 1");
             Assert.Equal("1R 2R 3R 4R 5R 6", Targets());
@@ -42,7 +42,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job11_AltTCyclesTypesThenAll_AltAAndButtonReset()
+        public void AltTCyclesTypesThenAll_AltAAndButtonReset()
         {
             var toasts = new List<string>();
             for (int i = 0; i < 4; i++)

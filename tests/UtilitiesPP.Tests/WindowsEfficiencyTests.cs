@@ -22,7 +22,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job13_MovedWindowComesBackOnReopenAndAfterReload()
+        public void MovedWindowComesBackOnReopenAndAfterReload()
         {
             Assert.Contains("It is at (960, 540).", Run("inspect 11"));
             Assert.Contains("It is at (1060, 590).", Run("movewin 100 50", "click X", "inspect 11"));
@@ -33,7 +33,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job13_SwitchIsKeptOnDisk()
+        public void SwitchIsKeptOnDisk()
         {
             Run("click Overlord", "click Windows", "toggle Remember window positions across save reload", "inspect 11", "movewin 100 50", "save");
             Assert.Equal("0", File.ReadAllText(SaveDir("window_persistence.txt")));
@@ -43,7 +43,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job14_LabelsShowFeedOrStateAndTheSlidersResizeThemPerSave()
+        public void LabelsShowFeedOrStateAndTheSlidersResizeThemPerSave()
         {
             string world = Run("press LeftControl+E", "sim 20", "frames 660", "world");
             Assert.Contains("Running label '100%' rgb(76,242,76)", Line(world, 7));
@@ -59,7 +59,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job14_FeedShareBandsStarvationTimerAndStateWords()
+        public void FeedShareBandsStarvationTimerAndStateWords()
         {
             Run("press LeftControl+E", "sim 10");
             Machine m = Host.Get<EntitiesManager>().GetAllEntitiesOfType<Machine>().Single(x => x.Id.Value == 7);
@@ -85,7 +85,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job15_SwatchPaletteAndMixerColourAStateAndAreKeptPerSave()
+        public void SwatchPaletteAndMixerColourAStateAndAreKeptPerSave()
         {
             Run("click Overlord", "click Efficiency", "swatch Paused / off", "click ColorPalette", "click #46A0F0",
                 "swatch No power", "click ColorPalette", "slider R 200", "field G 300");
@@ -104,7 +104,7 @@ namespace UtilitiesPP.Tests
         }
 
         [Fact]
-        public void Job14_15_HandEditedAndOldGlobalSettingsFilesLoadClamped()
+        public void HandEditedAndOldGlobalSettingsFilesLoadClamped()
         {
             // Files of an older version sit beside the saves' folders and move into a new save's.
             Run("press LeftControl+E");
