@@ -173,7 +173,7 @@ namespace UtilitiesPP
 
             var footer = new Row(GAP);
             footer.Add(new ButtonText(Button.General, Loc("Close"),
-                new Action(() => { _manager.ToggleWindow(); })).MarginLeft(Px.Auto));
+                () => { _manager.ToggleWindow(); }).MarginLeft(Px.Auto));
             Add(footer);
         }
 
@@ -339,16 +339,16 @@ namespace UtilitiesPP
             root.Add(extrasRow);
 
             var commands = new Row(GAP);
-            commands.Add(new ButtonText(Button.Primary, Loc("Show All"), new Action(delegate()
+            commands.Add(new ButtonText(Button.Primary, Loc("Show All"), delegate()
             {
                 HeightFilterState.ShowAll();
                 RefreshToggles();
-            })));
-            commands.Add(new ButtonText(Button.General, Loc("Hide All"), new Action(delegate()
+            }));
+            commands.Add(new ButtonText(Button.General, Loc("Hide All"), delegate()
             {
                 HeightFilterState.HideAll();
                 RefreshToggles();
-            })));
+            }));
             root.Add(commands);
             return root;
         }
@@ -667,7 +667,7 @@ namespace UtilitiesPP
 
             var buttonRow = new Row(GAP);
             buttonRow.Add(new ButtonText(Button.General, Loc("Clear all saved positions"),
-                new Action(() => { WindowPositionPersistence.ClearAll(); RefreshWindowPositionsCount(); })));
+                () => { WindowPositionPersistence.ClearAll(); RefreshWindowPositionsCount(); }));
             cont.Add(buttonRow);
 
             // Decorative image filling the bottom of the Windows tab, loaded from the embedded
@@ -984,8 +984,7 @@ namespace UtilitiesPP
             tf.SetValueWithoutNotify(last.ToString());
 
            
-            Action<int, bool> commit = null;
-            commit = (value, fromField) =>
+            Action<int, bool> commit = (value, fromField) =>
             {
                 int clampedValue = Mathf.Clamp(value, 0, 255);
                 // When the value is unchanged nothing is reported. A slider drag still rewrites

@@ -188,7 +188,7 @@ public class VehicleDragTool {
                     RecoverSelected();
                 } else {
                     _phase = ToolPhase.ClickDestination;
-                    OnStatusChanged?.Invoke(ModTranslation.GetFmt("Click destination for {0} vehicles", new object[] { _selectedVehicles.Count }));
+                    OnStatusChanged?.Invoke(ModTranslation.GetFmt("Click destination for {0} vehicles", _selectedVehicles.Count));
                 }
             } else {
                 Deactivate();
@@ -213,7 +213,7 @@ public class VehicleDragTool {
                     _inputScheduler.ScheduleInputCmd(cmd);
                 }
                 Deactivate();
-                OnStatusChanged?.Invoke(ModTranslation.GetFmt("Moved {0} vehicles", new object[] { count }));
+                OnStatusChanged?.Invoke(ModTranslation.GetFmt("Moved {0} vehicles", count));
             }
         }
     }
@@ -225,7 +225,7 @@ public class VehicleDragTool {
             _inputScheduler.ScheduleInputCmd(new RecoverVehicleCmd(vehicle.Id));
         }
         Deactivate();
-        OnStatusChanged?.Invoke(ModTranslation.GetFmt("Recovered {0} vehicles", new object[] { count }));
+        OnStatusChanged?.Invoke(ModTranslation.GetFmt("Recovered {0} vehicles", count));
     }
 
     private void HighlightSelected() {
