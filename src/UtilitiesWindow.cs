@@ -554,7 +554,7 @@ namespace UtilitiesPP
 
         public void RefreshToggles()
         {
-            for (int i = 0; i < 41; i++)
+            for (int i = 0; i < _levelToggles.Length; i++)
             {
                 // Slot i holds level i - 19, the reverse of toggleIndex = level - minIndex in
                 // BuildHeightFilterContent. This assumes every slot was filled when the tab was
